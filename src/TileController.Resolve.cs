@@ -4,9 +4,47 @@ public partial class TileController
 {
     void ResolveY(ref Vector2 velocity, ref Vector2 position)
     {
+        resolvingY = true;
+        hasResolvedY = false;
+        collision.CalculatePoints(collider, new Vector2(0, velocity.y), position, transform.localScale);
+        collision.CalcCollisionsY(map);
+
+        foreach (TileInstance ti in collision.tile_list)
+        {
+            if (fallThrough && ti.OneWay == "Top")
+                continue;
+            ResolveTileY(ti, ref velocity, ref position);
+        }
     }
 
     void ResolveX(ref Vector2 velocity, ref Vector2 position)
     {
+        resolvingY = false;
+        hasResolvedX = false;
+        collision.CalculatePoints(collider, new Vector2(velocity.x, 0), position, transform.localScale);
+        collision.CalcCollisionsX(map);
+
+        foreach (TileInstance ti in collision.tile_list)
+        {
+            if (!ti.isWall)
+                continue;
+            int direction = ti.center.x < position.x ? 1 : -1;
+            if (Try_Tile_Resolve_X (ref position.x, velocity.x, 0, ti, direction))
+            {
+                ReactCollision (ref velocity.x, new Vector2(direction, 0), ti);
+                collisionData.left |= direction == 1;
+                collisionData.right |= direction == -1;
+            }
+        }
+
+        // A wall just beyond either side lets a body in the air jump off it.
+        Vector2 padding = new Vector2(boundsPadding, 0);
+        if (!collisionData.bottom)
+        {
+            collisionData.leftWallJump = map.GetTileFromPoint(collision.point_leftBottom - padding).isWall
+                || map.GetTileFromPoint(collision.point_leftTop - padding).isWall;
+            collisionData.rightWallJump = map.GetTileFromPoint(collision.point_rightBottom + padding).isWall
+                || map.GetTileFromPoint(collision.point_rightTop + padding).isWall;
+        }
     }
 }
