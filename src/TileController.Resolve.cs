@@ -6,7 +6,10 @@ public partial class TileController
     {
         resolvingY = true;
         hasResolvedY = false;
-        collision.CalculatePoints(collider, new Vector2(0, velocity.y), position, transform.localScale);
+        // A body on the ground probes point_height lower, so that a slope falling away under it is
+        // still found and HandleSlope keeps it on the surface.
+        float reach = onGroundLastFrame ? point_height : 0f;
+        collision.CalculatePoints(collider, new Vector2(0, velocity.y - reach), position, transform.localScale);
         collision.CalcCollisionsY(map);
 
         foreach (TileInstance ti in collision.tile_list)

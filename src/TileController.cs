@@ -111,7 +111,7 @@ public partial class TileController : MonoBehaviour {
         // of it, or was grounded last frame, so it does not snap up from far below.
         if (res * direction > (pos + vel) * direction) {
 
-            if ((res - resolve_dist) * direction < pos * direction || onGroundLastFrame) {
+            if ((res - resolve_dist * direction) * direction < pos * direction || onGroundLastFrame) {
                 pos = res;
                 return true;
              }
@@ -155,7 +155,7 @@ public partial class TileController : MonoBehaviour {
                           standard_collision = false;
                           if (Try_Tile_Resolve_Y (ref position.y, velocity.y, ti, -1)) {
                               ReactCollision (ref velocity.y, new Vector2(0f, -1f), ti);
-                              collisionData.bottom = true;
+                              collisionData.top = true;
                           }
                     }
             }

@@ -98,4 +98,77 @@ public class TileTests : Scene
         Frames(30);
         Assert.True(B(w).min.x > 7);
     }
+
+    [Fact]
+    public void ABodyWalksUpAndDownSlopesAndOnOverFlatTiles()
+    {
+        Walker w = null;
+        Load(() =>
+        {
+            World("#            #", "#            #", "#            #",
+                  "#     /#\\    #", "#    /###\\   #", "##############");
+            w = Body(2.5f, 1.8f, 0.8f, 1.6f);
+        });
+        System.Func<float, float> surface = x => Mathf.Clamp(Mathf.Min(x - 4, 11 - x), 1, 3);
+        Frames(2);
+        foreach (int dir in new[] { 1, -1 })
+        {
+            w.move = new Vector2(dir, 0);
+            for (int i = 0; i < 150; i++)
+            {
+                Frames(1);
+                float x = w.transform.position.x;
+                Assert.True(Tc(w).collisionData.bottom && Tc(w).collisionData.onSlope);
+                Near(Mathf.Max(surface(x - 0.24f), surface(x + 0.24f)), B(w).min.y, 0.101f);
+            }
+            Near(dir > 0 ? 13 : 1, dir > 0 ? B(w).max.x : B(w).min.x);
+            Near(1, B(w).min.y);
+        }
+    }
+
+    [Fact]
+    public void AnInvertedSlopeIsACeiling()
+    {
+        Walker w = null;
+        Load(() => { World("#     #", "# vvv #", "#     #", "#     #", "#######"); w = Body(3.5f, 1.4f); });
+        Frames(2);
+        w.jump = true;
+        for (int i = 0; i < 30 && !Tc(w).collisionData.top; i++) Frames(1);
+        Assert.True(Tc(w).collisionData.top);
+        // The underside rises from 3 to 4 across the cell; the head meets it above the top-left probe.
+        Near(3.26f, B(w).max.y);
+    }
+
+    [Fact]
+    public void OneWayTilesArePassedFromOneSideOnly()
+    {
+        Walker up = null, under = null, drop = null;
+        Load(() =>
+        {
+            World("#      #", "#      #", "#      #", "# ==-- #", "#      #", "#      #", "########");
+            up = Body(2.5f, 1.4f);
+            under = Body(4.5f, 1.4f);
+            drop = Body(5.5f, 5.5f);
+        });
+        up.GetComponent<Enemy>().jumpVelocity = 20;
+        Frames(2);
+        up.jump = under.jump = true;
+        bool stopped = false;
+        for (int i = 0; i < 60; i++)
+        {
+            Frames(1);
+            if (!Tc(under).collisionData.top) continue;
+            stopped = true;
+            Near(3, B(under).max.y);
+            Assert.False(Tc(under).collisionData.bottom);
+        }
+        Assert.True(stopped);
+        Assert.True(Tc(up).collisionData.bottom);
+        Near(4, B(up).min.y);
+        Near(1, B(drop).min.y);
+
+        Tc(up).fallThrough = true;
+        Frames(40);
+        Near(1, B(up).min.y);
+    }
 }
