@@ -92,19 +92,39 @@ namespace Tiled2Unity
         }
 
         /// <summary>
-        /// Steps along the ray a tenth of a cell at a time until it is in a wall or maxDistance is
-        /// reached.
+        /// Walks the ray from cell to cell and stops where it enters the first wall, or at
+        /// maxDistance. A ray that starts in a wall stops at its origin.
         /// </summary>
         public RoomRay ShootRay(Vector2 origin, Vector2 direction, float maxDistance)
         {
-            RoomRay ray = new RoomRay();
-            for (float distance = 0; distance < maxDistance; distance += 0.1f)
+            Vector2 dir = direction.normalized;
+            int cellX = Mathf.FloorToInt(origin.x);
+            int cellY = Mathf.FloorToInt(origin.y);
+            int stepX = dir.x > 0 ? 1 : -1;
+            int stepY = dir.y > 0 ? 1 : -1;
+            // Distance along the ray to the next vertical and horizontal cell edge.
+            float nextX = dir.x != 0 ? (cellX + (stepX > 0 ? 1 : 0) - origin.x) / dir.x : float.MaxValue;
+            float nextY = dir.y != 0 ? (cellY + (stepY > 0 ? 1 : 0) - origin.y) / dir.y : float.MaxValue;
+            float distance = 0;
+
+            while (distance < maxDistance && !GetTileFromPoint(cellX + 0.5f, cellY + 0.5f).isWall)
             {
-                ray.point = origin + direction.normalized * distance;
-                if (GetTileFromPoint(ray.point).isWall)
-                    return ray;
+                if (nextX < nextY)
+                {
+                    distance = nextX;
+                    cellX += stepX;
+                    nextX += stepX / dir.x;
+                }
+                else
+                {
+                    distance = nextY;
+                    cellY += stepY;
+                    nextY += stepY / dir.y;
+                }
             }
-            ray.point = origin + direction.normalized * maxDistance;
+
+            RoomRay ray = new RoomRay();
+            ray.point = origin + dir * Mathf.Min(distance, maxDistance);
             return ray;
         }
 

@@ -30,6 +30,15 @@ public class TileTests : Scene
         return e.GetComponent<Walker>();
     }
 
+    static Bullet Shot(float x, float y, float vx)
+    {
+        var b = Obj("Shot", x, y, typeof(CircleCollider2D)).AddComponent<Bullet>();
+        b.GetComponent<CircleCollider2D>().radius = 0.25f;
+        b.velocity = new Vector2(vx, 0);
+        b.lifeTime = 2;
+        return b;
+    }
+
     static TileController Tc(Component c) { return c.GetComponent<TileController>(); }
     static Bounds B(Component c) { return c.GetComponent<Collider2D>().bounds; }
     static void Near(float expected, float actual, float tolerance = 0.001f) { Assert.InRange(actual, expected - tolerance, expected + tolerance); }
@@ -170,5 +179,169 @@ public class TileTests : Scene
         Tc(up).fallThrough = true;
         Frames(40);
         Near(1, B(up).min.y);
+    }
+
+    [Fact]
+    public void APlayerInTheAirBesideAWallCanJumpOffIt()
+    {
+        Player p = null;
+        Load(() => { map = Map("#    #", "#    #", "#    #", "#    #", "#    #", "######"); p = SpawnPlayer(4.6f, 4); });
+        var data = (System.Func<CollisionData>)(() => Tc(p).collisionData);
+        Frames(10);
+        Assert.True(data().rightWallJump && !data().leftWallJump);
+
+        Engine.SetAxis("Horizontal", -1);
+        Engine.SetButton("Jump", true);
+        Frames(1);
+        Near(-6, p.velocity.x);
+        Assert.True(p.velocity.y > 0);
+        for (int i = 0; i < 60 && !data().left; i++) Frames(1);
+        Assert.True(data().leftWallJump && !data().rightWallJump && !data().bottom);
+
+        Engine.SetButton("Jump", false);
+        Seconds(2);
+        Assert.True(data().bottom && data().left);
+        Assert.False(data().leftWallJump);
+    }
+
+    [Fact]
+    public void DestroyWallClearsTheCellsUnderItEveryFrame()
+    {
+        Walker w = null;
+        Load(() =>
+        {
+            World("#    #", "#    #", "######");
+            w = Body(2.5f, 1.4f);
+            Obj("Digger", 2.5f, 0.5f, typeof(BoxCollider2D)).AddComponent<DestroyWall>();
+        });
+        Frames(1);
+        Assert.False(map.GetTileFromPoint(2.5f, 0.5f).isWall);
+        Assert.True(map.GetTileFromPoint(1.5f, 0.5f).isWall && map.GetTileFromPoint(3.5f, 0.5f).isWall);
+        Frames(30);
+        Assert.True(w.transform.position.y < 0);
+
+        map.MarkAsWall(new Bounds(new Vector3(2.5f, 0.5f), Vector3.one));
+        Frames(1);
+        Assert.False(map.GetTileFromPoint(2.5f, 0.5f).isWall);
+    }
+
+    [Fact]
+    public void DestroyWallOnABulletClearsOnlyWhereTheBulletHitsTheMap()
+    {
+        Bullet b = null;
+        Load(() =>
+        {
+            World("#     #", "#     #", "#######");
+            b = Shot(1.5f, 1.2f, 8);
+            b.gameObject.AddComponent<DestroyWall>();
+        });
+        Frames(60);
+        Assert.True(b == null);
+        for (int x = 1; x < 5; x++) Assert.True(map.GetTileFromPoint(x + 0.5f, 0.5f).isWall);
+        Assert.False(map.GetTileFromPoint(6.5f, 1.5f).isWall);
+        Assert.True(map.GetTileFromPoint(6.5f, 2.5f).isWall);
+    }
+
+    [Fact]
+    public void AFallingTileLandsAndBecomesPartOfTheMap()
+    {
+        GameObject crate = null;
+        Load(() =>
+        {
+            World("#    #", "#    #", "#    #", "######");
+            crate = Obj("Crate", 3.5f, 3.5f, typeof(BoxCollider2D));
+            crate.AddComponent<TileController>();
+            crate.AddComponent<FallingTile>();
+        });
+        Seconds(2);
+        Assert.True(crate == null);
+        Assert.True(map.GetTileFromPoint(3.5f, 1.5f).isWall);
+        Assert.False(map.GetTileFromPoint(3.5f, 2.5f).isWall || map.GetTileFromPoint(2.5f, 1.5f).isWall);
+    }
+
+    [Fact]
+    public void MarkAsWallMakesCellsSolidForBodiesAndBullets()
+    {
+        Walker w = null;
+        Bullet b = null;
+        Load(() =>
+        {
+            World("#      #", "#      #", "#      #", "########");
+            w = Body(1.5f, 1.4f);
+            b = Shot(1.5f, 2.5f, 8);
+        });
+        map.MarkAsWall(new Bounds(new Vector3(4.5f, 2), new Vector3(1, 2)));
+        w.move = new Vector2(1, 0);
+        Frames(60);
+        Near(4, B(w).max.x);
+        Assert.True(b == null);
+    }
+
+    [Fact]
+    public void ShootRayStopsWhereItFirstMeetsAWallOrAtItsEnd()
+    {
+        Load(() => World("######", "#     ", "#    #", "######"));
+        Assert.Equal(new Vector2(5, 1.5f), map.ShootRay(new Vector2(1.5f, 1.5f), Vector2.right, 100).point);
+        Vector2 diagonal = map.ShootRay(new Vector2(1.5f, 1.2f), new Vector2(1, 1), 100).point;
+        Near(3.3f, diagonal.x);
+        Near(3, diagonal.y);
+        Assert.Equal(new Vector2(1.5f, 1), map.ShootRay(new Vector2(1.5f, 1.5f), Vector2.down, 100).point);
+        Assert.Equal(new Vector2(4.5f, 2.5f), map.ShootRay(new Vector2(1.5f, 2.5f), Vector2.right, 3).point);
+    }
+
+    static T Collider<T>(float x, float y) where T : Collider2D { return Obj(typeof(T).Name, x, y, typeof(T)).GetComponent<T>(); }
+
+    [Fact]
+    public void PhysicsResolvesBoxBoxAndCircleBoxPairsOnly()
+    {
+        BoxCollider2D a = null, side = null, over = null, far = null;
+        CircleCollider2D c = null;
+        Load(() =>
+        {
+            a = Collider<BoxCollider2D>(0, 0);
+            side = Collider<BoxCollider2D>(0.8f, 0.1f);
+            over = Collider<BoxCollider2D>(0.1f, 0.8f);
+            far = Collider<BoxCollider2D>(1.5f, 0);
+            c = Collider<CircleCollider2D>(0, 0);
+        });
+        CollisionInfo info = Physics.ResolveCollision(a, side);
+        Assert.Equal(new Vector2(1, 0), info.normal);
+        Near(-0.2f, info.penetration);
+        Assert.Equal(new Vector2(0.5f, 0.1f), info.contactPoint);
+        info = Physics.ResolveCollision(a, over);
+        Assert.Equal(new Vector2(0, 1), info.normal);
+        Near(-0.2f, info.penetration);
+        info = Physics.ResolveCollision(c, far);
+        Assert.Equal(new Vector2(1, 0), info.normal);
+        Near(1, info.penetration);
+        Assert.Equal(new Vector2(1, 0), info.contactPoint);
+        info = Physics.ResolveCollision(a, c);
+        Assert.Equal(Vector2.zero, info.normal);
+        Assert.Equal(0, info.penetration);
+    }
+
+    [Fact]
+    public void PhysicsResolvesACircleAgainstWallAndSlopeTilesItMovesInto()
+    {
+        CircleCollider2D byWall = null, onSlope = null;
+        Load(() =>
+        {
+            map = Map("      ", "   #/ ", "######");
+            byWall = Collider<CircleCollider2D>(2.6f, 1.5f);
+            onSlope = Collider<CircleCollider2D>(4.5f, 2.1f);
+        });
+        CollisionInfo? wall = Physics.ResolveTileCollision(byWall, new Vector2(1, 0));
+        Assert.Equal(new Vector2(1, 0), wall.Value.normal);
+        Near(0.5f, wall.Value.penetration);
+        Assert.Equal(new Vector2(3, 1.5f), wall.Value.contactPoint);
+        Assert.Null(Physics.ResolveTileCollision(byWall, new Vector2(-1, 0)));
+
+        CollisionInfo? slope = Physics.ResolveTileCollision(onSlope, new Vector2(0, -1));
+        Near(-0.7071f, slope.Value.normal.x);
+        Near(0.7071f, slope.Value.normal.y);
+        Near(0.4243f, slope.Value.penetration);
+        Near(4.8f, slope.Value.contactPoint.x);
+        Near(1.8f, slope.Value.contactPoint.y);
+        Assert.Null(Physics.ResolveTileCollision(onSlope, new Vector2(0, 1)));
     }
 }
