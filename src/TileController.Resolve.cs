@@ -32,18 +32,18 @@ public partial class TileController
             if (!ti.isWall)
                 continue;
             int direction = ti.center.x < position.x ? 1 : -1;
-            if (Try_Tile_Resolve_X (ref position.x, velocity.x, 0, ti, direction))
+            if (Try_Tile_Resolve_X(ref position.x, velocity.x, 0, ti, direction))
             {
-                ReactCollision (ref velocity.x, new Vector2(direction, 0), ti);
+                ReactCollision(ref velocity.x, new Vector2(direction, 0), ti);
                 collisionData.left |= direction == 1;
                 collisionData.right |= direction == -1;
             }
         }
 
-        // A wall just beyond either side lets a body in the air jump off it.
-        Vector2 padding = new Vector2(boundsPadding, 0);
+        // A wall within boundsPadding of either side lets a body in the air jump off it.
         if (!collisionData.bottom)
         {
+            Vector2 padding = new Vector2(boundsPadding, 0);
             collisionData.leftWallJump = map.GetTileFromPoint(collision.point_leftBottom - padding).isWall
                 || map.GetTileFromPoint(collision.point_leftTop - padding).isWall;
             collisionData.rightWallJump = map.GetTileFromPoint(collision.point_rightBottom + padding).isWall

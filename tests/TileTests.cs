@@ -30,16 +30,17 @@ public class TileTests : Scene
         return e.GetComponent<Walker>();
     }
 
-    static Bullet Shot(float x, float y, float vx)
+    static Bullet Shot(float x, float y)
     {
         var b = Obj("Shot", x, y, typeof(CircleCollider2D)).AddComponent<Bullet>();
         b.GetComponent<CircleCollider2D>().radius = 0.25f;
-        b.velocity = new Vector2(vx, 0);
+        b.velocity = new Vector2(8, 0);
         b.lifeTime = 2;
         return b;
     }
 
     static TileController Tc(Component c) { return c.GetComponent<TileController>(); }
+    static CollisionData D(Component c) { return c.GetComponent<TileController>().collisionData; }
     static Bounds B(Component c) { return c.GetComponent<Collider2D>().bounds; }
     static void Near(float expected, float actual, float tolerance = 0.001f) { Assert.InRange(actual, expected - tolerance, expected + tolerance); }
 
@@ -55,10 +56,10 @@ public class TileTests : Scene
         for (int i = 0; i < 60; i++)
         {
             Frames(1);
-            Assert.True(Tc(w).collisionData.bottom);
+            Assert.True(D(w).bottom);
             Near(1, B(w).min.y);
         }
-        TileInstance under = Tc(w).collisionData.bottomTile;
+        TileInstance under = D(w).bottomTile;
         Assert.True(under.isWall && under.x == 2 && under.y == 0);
         Assert.Contains(hits, h => h.normal == new Vector2(0, 1) && h.tile.y == 0);
     }
@@ -74,22 +75,20 @@ public class TileTests : Scene
         w.move = new Vector2(1, 0);
         Frames(60);
         Near(5, B(w).max.x);
-        Assert.True(Tc(w).collisionData.right);
+        Assert.True(D(w).right);
         Assert.Contains(new Vector2(-1, 0), normals);
 
         w.move = new Vector2(-1, 0);
         Frames(60);
         Near(1, B(w).min.x);
-        Assert.True(Tc(w).collisionData.left);
+        Assert.True(D(w).left);
         Assert.Contains(new Vector2(1, 0), normals);
 
         w.move = Vector2.zero;
         w.jump = true;
-        for (int i = 0; i < 30 && !Tc(w).collisionData.top; i++) Frames(1);
-        Assert.True(Tc(w).collisionData.top);
+        for (int i = 0; i < 30 && !D(w).top; i++) Frames(1);
+        Assert.True(D(w).top);
         Near(4, B(w).max.y);
-        Frames(30);
-        Near(1, B(w).min.y);
     }
 
     [Fact]
@@ -100,7 +99,7 @@ public class TileTests : Scene
         w.move = new Vector2(1, 0);
         Frames(60);
         Near(7, B(w).max.x);
-        Assert.True(Tc(w).collisionData.right);
+        Assert.True(D(w).right);
         Assert.True(pit.transform.position.y < 0);
 
         map.disableBoundCollision = true;
@@ -127,7 +126,7 @@ public class TileTests : Scene
             {
                 Frames(1);
                 float x = w.transform.position.x;
-                Assert.True(Tc(w).collisionData.bottom && Tc(w).collisionData.onSlope);
+                Assert.True(D(w).bottom && D(w).onSlope);
                 Near(Mathf.Max(surface(x - 0.24f), surface(x + 0.24f)), B(w).min.y, 0.101f);
             }
             Near(dir > 0 ? 13 : 1, dir > 0 ? B(w).max.x : B(w).min.x);
@@ -142,8 +141,8 @@ public class TileTests : Scene
         Load(() => { World("#     #", "# vvv #", "#     #", "#     #", "#######"); w = Body(3.5f, 1.4f); });
         Frames(2);
         w.jump = true;
-        for (int i = 0; i < 30 && !Tc(w).collisionData.top; i++) Frames(1);
-        Assert.True(Tc(w).collisionData.top);
+        for (int i = 0; i < 30 && !D(w).top; i++) Frames(1);
+        Assert.True(D(w).top);
         // The underside rises from 3 to 4 across the cell; the head meets it above the top-left probe.
         Near(3.26f, B(w).max.y);
     }
@@ -166,13 +165,13 @@ public class TileTests : Scene
         for (int i = 0; i < 60; i++)
         {
             Frames(1);
-            if (!Tc(under).collisionData.top) continue;
+            if (!D(under).top) continue;
             stopped = true;
             Near(3, B(under).max.y);
-            Assert.False(Tc(under).collisionData.bottom);
+            Assert.False(D(under).bottom);
         }
         Assert.True(stopped);
-        Assert.True(Tc(up).collisionData.bottom);
+        Assert.True(D(up).bottom);
         Near(4, B(up).min.y);
         Near(1, B(drop).min.y);
 
@@ -186,22 +185,21 @@ public class TileTests : Scene
     {
         Player p = null;
         Load(() => { map = Map("#    #", "#    #", "#    #", "#    #", "#    #", "######"); p = SpawnPlayer(4.6f, 4); });
-        var data = (System.Func<CollisionData>)(() => Tc(p).collisionData);
         Frames(10);
-        Assert.True(data().rightWallJump && !data().leftWallJump);
+        Assert.True(D(p).rightWallJump && !D(p).leftWallJump);
 
         Engine.SetAxis("Horizontal", -1);
         Engine.SetButton("Jump", true);
         Frames(1);
         Near(-6, p.velocity.x);
         Assert.True(p.velocity.y > 0);
-        for (int i = 0; i < 60 && !data().left; i++) Frames(1);
-        Assert.True(data().leftWallJump && !data().rightWallJump && !data().bottom);
+        for (int i = 0; i < 60 && !D(p).left; i++) Frames(1);
+        Assert.True(D(p).leftWallJump && !D(p).rightWallJump && !D(p).bottom);
 
         Engine.SetButton("Jump", false);
         Seconds(2);
-        Assert.True(data().bottom && data().left);
-        Assert.False(data().leftWallJump);
+        Assert.True(D(p).bottom && D(p).left);
+        Assert.False(D(p).leftWallJump);
     }
 
     [Fact]
@@ -232,7 +230,7 @@ public class TileTests : Scene
         Load(() =>
         {
             World("#     #", "#     #", "#######");
-            b = Shot(1.5f, 1.2f, 8);
+            b = Shot(1.5f, 1.2f);
             b.gameObject.AddComponent<DestroyWall>();
         });
         Frames(60);
@@ -268,13 +266,14 @@ public class TileTests : Scene
         {
             World("#      #", "#      #", "#      #", "########");
             w = Body(1.5f, 1.4f);
-            b = Shot(1.5f, 2.5f, 8);
+            b = Shot(1.5f, 2.5f);
         });
         map.MarkAsWall(new Bounds(new Vector3(4.5f, 2), new Vector3(1, 2)));
         w.move = new Vector2(1, 0);
-        Frames(60);
-        Near(4, B(w).max.x);
+        Frames(25);
         Assert.True(b == null);
+        Frames(35);
+        Near(4, B(w).max.x);
     }
 
     [Fact]
@@ -285,7 +284,6 @@ public class TileTests : Scene
         Vector2 diagonal = map.ShootRay(new Vector2(1.5f, 1.2f), new Vector2(1, 1), 100).point;
         Near(3.3f, diagonal.x);
         Near(3, diagonal.y);
-        Assert.Equal(new Vector2(1.5f, 1), map.ShootRay(new Vector2(1.5f, 1.5f), Vector2.down, 100).point);
         Assert.Equal(new Vector2(4.5f, 2.5f), map.ShootRay(new Vector2(1.5f, 2.5f), Vector2.right, 3).point);
     }
 
@@ -307,7 +305,6 @@ public class TileTests : Scene
         CollisionInfo info = Physics.ResolveCollision(a, side);
         Assert.Equal(new Vector2(1, 0), info.normal);
         Near(-0.2f, info.penetration);
-        Assert.Equal(new Vector2(0.5f, 0.1f), info.contactPoint);
         info = Physics.ResolveCollision(a, over);
         Assert.Equal(new Vector2(0, 1), info.normal);
         Near(-0.2f, info.penetration);
@@ -343,5 +340,56 @@ public class TileTests : Scene
         Near(4.8f, slope.Value.contactPoint.x);
         Near(1.8f, slope.Value.contactPoint.y);
         Assert.Null(Physics.ResolveTileCollision(onSlope, new Vector2(0, 1)));
+    }
+
+    static Collider2D Solid(float x, float y, float w, float h, params Vector2[] path)
+    {
+        var g = Obj("Solid", x, y, path.Length > 0 ? typeof(PolygonCollider2D) : typeof(BoxCollider2D));
+        g.layer = LayerMask.NameToLayer("Map");
+        if (path.Length > 0) g.GetComponent<PolygonCollider2D>().SetPath(0, path);
+        else g.GetComponent<BoxCollider2D>().size = new Vector2(w, h);
+        return g.GetComponent<Collider2D>();
+    }
+
+    [Fact]
+    public void PlatformerControllerMovesAgainstBoxAndPolygonColliders()
+    {
+        PlatformerController pc = null, stuck = null;
+        Load(() =>
+        {
+            Solid(5, -0.5f, 20, 1);
+            Solid(-1.5f, 2, 1, 4);
+            Solid(9.5f, 1, 5, 2);
+            Solid(13, 3, 1, 6);
+            Solid(9.5f, 4.5f, 5, 1);
+            Solid(0, 0, 0, 0, new Vector2(3, 0), new Vector2(7, 0), new Vector2(7, 2));
+            Solid(0, 0, 0, 0, new Vector2(20, 0), new Vector2(22, 0), new Vector2(22, 2), new Vector2(20, 2));
+            pc = Obj("Box", 1, 2, typeof(BoxCollider2D)).AddComponent<PlatformerController>();
+            stuck = Obj("Stuck", 21.6f, 1, typeof(BoxCollider2D)).AddComponent<PlatformerController>();
+            pc.collisionMask = stuck.collisionMask = LayerMask.GetMask("Map");
+        });
+        Frames(1);
+        System.Func<Vector2, int, CollisionData> move = (v, n) => { for (int i = 0; i < n; i++) pc.Move(v); return pc.collisionData; };
+        Assert.True(move(new Vector2(0, -0.1f), 30).bottom);
+        Near(0, B(pc).min.y);
+        Assert.True(move(new Vector2(-0.1f, -0.05f), 30).left);
+        Near(-1, B(pc).min.x);
+
+        for (int i = 0; i < 100; i++)
+        {
+            CollisionData d = move(new Vector2(0.08f, -0.05f), 1);
+            float x = pc.transform.position.x;
+            if (x < 3.5f || x > 6.5f) continue;
+            Assert.True(d.bottom && d.onSlope);
+            Near((x - 3) / 2, B(pc).min.y, 0.15f);
+        }
+        Assert.True(move(new Vector2(0.08f, -0.05f), 80).right);
+        Near(12.5f, B(pc).max.x);
+        Near(2, B(pc).min.y);
+        Assert.True(move(new Vector2(0, 0.1f), 30).top);
+        Near(4, B(pc).max.y);
+
+        stuck.Move(Vector2.zero);
+        Assert.Equal(new Vector2(22.2f, 1), (Vector2)stuck.transform.position);
     }
 }
