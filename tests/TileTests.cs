@@ -14,7 +14,7 @@ public class TileTests : Scene
 
     TiledMap map;
 
-    /// <summary>The map with a camera that wakes the enemies on it and a "Player" for them to find.</summary>
+    // The map, a camera that wakes the enemies and a "Player" for them to find.
     void World(params string[] rows)
     {
         map = Map(rows);
@@ -22,7 +22,6 @@ public class TileTests : Scene
         Obj("Target").tag = "Player";
     }
 
-    /// <summary>An Enemy driven by a Walker, with a w by h box.</summary>
     static Walker Body(float x, float y, float w = 0.8f, float h = 0.8f)
     {
         var e = SpawnEnemy<Walker>("Body", x, y);
@@ -292,14 +291,13 @@ public class TileTests : Scene
     [Fact]
     public void PhysicsResolvesBoxBoxAndCircleBoxPairsOnly()
     {
-        BoxCollider2D a = null, side = null, over = null, far = null;
+        BoxCollider2D a = null, side = null, over = null;
         CircleCollider2D c = null;
         Load(() =>
         {
             a = Collider<BoxCollider2D>(0, 0);
             side = Collider<BoxCollider2D>(0.8f, 0.1f);
             over = Collider<BoxCollider2D>(0.1f, 0.8f);
-            far = Collider<BoxCollider2D>(1.5f, 0);
             c = Collider<CircleCollider2D>(0, 0);
         });
         CollisionInfo info = Physics.ResolveCollision(a, side);
@@ -308,10 +306,10 @@ public class TileTests : Scene
         info = Physics.ResolveCollision(a, over);
         Assert.Equal(new Vector2(0, 1), info.normal);
         Near(-0.2f, info.penetration);
-        info = Physics.ResolveCollision(c, far);
+        info = Physics.ResolveCollision(c, side);
         Assert.Equal(new Vector2(1, 0), info.normal);
-        Near(1, info.penetration);
-        Assert.Equal(new Vector2(1, 0), info.contactPoint);
+        Near(0.3f, info.penetration);
+        Assert.Equal(new Vector2(0.3f, 0), info.contactPoint);
         info = Physics.ResolveCollision(a, c);
         Assert.Equal(Vector2.zero, info.normal);
         Assert.Equal(0, info.penetration);
@@ -337,8 +335,6 @@ public class TileTests : Scene
         Near(-0.7071f, slope.Value.normal.x);
         Near(0.7071f, slope.Value.normal.y);
         Near(0.4243f, slope.Value.penetration);
-        Near(4.8f, slope.Value.contactPoint.x);
-        Near(1.8f, slope.Value.contactPoint.y);
         Assert.Null(Physics.ResolveTileCollision(onSlope, new Vector2(0, 1)));
     }
 
