@@ -3,8 +3,8 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// The text box on the "TextBox" object. Enabling it plays dialogue, one entry after another, then
-/// it slides out and disables itself.
+/// The text box on the "TextBox" object. It waits below its place; enabling it slides it in and
+/// plays dialogue, one entry after another, then it slides out and disables itself.
 /// </summary>
 [RequireComponent(typeof(RectTransform))]
 public class DialogueBox : MonoBehaviour
@@ -14,6 +14,9 @@ public class DialogueBox : MonoBehaviour
     {
         public DialogueAsset dialogue;
         public int currentDialogueEvent;
+        /// <summary>
+        /// Cuts the current line short; its event still runs, then the dialogue ends.
+        /// </summary>
         public bool skipDialogue;
         public bool forceNotMove;
     }
@@ -31,40 +34,41 @@ public class DialogueBox : MonoBehaviour
 
     Text text;
     Vector3 shownPosition;
+    Vector3 hiddenPosition;
 
     void Awake()
     {
         text = transform.FindChild("TextBoxText").GetComponent<Text>();
         shownPosition = transform.localPosition;
+        hiddenPosition = shownPosition - new Vector3(0, GetComponent<RectTransform>().sizeDelta.y, 0);
+        transform.localPosition = hiddenPosition;
     }
 
     void OnEnable()
     {
-        transform.localPosition = shownPosition;
         StartCoroutine(PlayDialogue());
     }
 
     IEnumerator PlayDialogue()
     {
-        s.dialogue = dialogue;
-        s.skipDialogue = false;
-        for (s.currentDialogueEvent = 0; s.currentDialogueEvent < s.dialogue.events.Count; s.currentDialogueEvent++)
-        {
+        s = new State { dialogue = dialogue };
+        text.text = "";
+        yield return Slide(hiddenPosition, shownPosition);
+        for (s.currentDialogueEvent = 0; s.currentDialogueEvent < s.dialogue.events.Count && !s.skipDialogue; s.currentDialogueEvent++)
             yield return InsertEventText(s.dialogue.events[s.currentDialogueEvent]);
-            if (s.skipDialogue)
-                break;
-        }
 
         if (!s.forceNotMove)
-        {
-            float height = GetComponent<RectTransform>().sizeDelta.y;
-            yield return Util.OverTime(slideTime, p =>
-            {
-                transform.localPosition = shownPosition - new Vector3(0, height * Easings.inQuad(p, 0, 1, 1), 0);
-            });
-            transform.localPosition = shownPosition - new Vector3(0, height, 0);
-        }
+            yield return Slide(shownPosition, hiddenPosition);
         enabled = false;
+    }
+
+    IEnumerator Slide(Vector3 from, Vector3 to)
+    {
+        yield return Util.OverTime(slideTime, p =>
+        {
+            transform.localPosition = from + (to - from) * Easings.inQuad(p, 0, 1, 1);
+        });
+        transform.localPosition = to;
     }
 
     /// <summary>
@@ -106,9 +110,12 @@ public class DialogueBox : MonoBehaviour
             yield return null;
         }
         else
-            yield return new WaitForSeconds(entry.waitTime);
+        {
+            for (float waited = 0; waited < entry.waitTime && !s.skipDialogue; waited += Time.deltaTime)
+                yield return null;
+        }
 
-        if (entry.triggerEvent && !s.skipDialogue)
+        if (entry.triggerEvent)
             yield return GameObject.Find(entry.triggerObject).GetComponent<DialogueTrigger>().RecieveEvent(entry.triggerEventName);
     }
 }
