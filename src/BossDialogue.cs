@@ -218,6 +218,7 @@ public class BossDialogue : DialogueTrigger
             float mag = Easings.inQuad(p, 0f, 1f, 1f);
             boulder.transform.position = b_start + (b_end - b_start) * mag;
         });
+        boulder.transform.position = b_end;
     }
 
     public override IEnumerator RecieveEvent(string eventName)

@@ -257,8 +257,7 @@ public class DialogueTests : Scene
         Next();
         Seconds(1.6f);
         Assert.True(Find("Boss1").transform.position.y == 5.6f && Played.Contains("Stomp"));
-        // The boulder's last eased step stops short of the wall's height (4), as OverTime's does.
-        Assert.InRange(Find("Boulder").transform.position.y, 4, 5);
+        Assert.Equal(4, Find("Boulder").transform.position.y);
         Next();
         Frames(25);
         Assert.True(Get<Bar>("Boss_Health").enabled && Get<Bar>("Boss_Health").barsActive >= 19);
