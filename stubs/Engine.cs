@@ -295,18 +295,31 @@ namespace UnityEngine
             return go;
         }
 
+        static IEnumerable<FieldInfo> SerializedFields(Type type)
+        {
+            for (var t = type; t != null && t != typeof(object); t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) yield return f;
+        }
+
         static void CopyFields(object from, object to)
         {
-            for (var t = from.GetType(); t != null && t != typeof(object); t = t.BaseType)
-                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) continue;
-                    var value = f.GetValue(from);
-                    if (value is Array array) value = array.Clone();
-                    else if (value is IList list && value.GetType().IsGenericType)
-                        value = Activator.CreateInstance(value.GetType(), list);
-                    f.SetValue(to, value);
-                }
+            foreach (var f in SerializedFields(from.GetType()))
+            {
+                var value = f.GetValue(from);
+                if (value is Array array) value = array.Clone();
+                else if (value is IList list && value.GetType().IsGenericType)
+                    value = Activator.CreateInstance(value.GetType(), list);
+                f.SetValue(to, value);
+            }
+        }
+
+        /// <summary>A new script or asset: its serialized strings that nothing set are empty, not null.</summary>
+        internal static T Serialized<T>(T created)
+        {
+            foreach (var f in SerializedFields(created.GetType()))
+                if (f.FieldType == typeof(string) && f.GetValue(created) == null) f.SetValue(created, "");
+            return created;
         }
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)

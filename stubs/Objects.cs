@@ -74,7 +74,7 @@ namespace UnityEngine
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (var t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
                     if (t != null && !t.IsAbstract && GetComponent(t) == null) AddComponent(t);
-            var c = (Component)Activator.CreateInstance(type, true);
+            var c = Engine.Serialized((Component)Activator.CreateInstance(type, true));
             c.gameObject = this;
             if (c is Transform rect)
             {
@@ -175,7 +175,7 @@ namespace UnityEngine
     public class ScriptableObject : Object
     {
         public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
-        public static ScriptableObject CreateInstance(Type type) { return (ScriptableObject)Activator.CreateInstance(type, true); }
+        public static ScriptableObject CreateInstance(Type type) { return Engine.Serialized((ScriptableObject)Activator.CreateInstance(type, true)); }
         public static ScriptableObject CreateInstance(string className)
         {
             var type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(className)).FirstOrDefault(t => t != null);
