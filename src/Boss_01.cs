@@ -363,7 +363,7 @@ class Boss_01 : MonoBehaviour
 		// travels along the floor.
 		shockwave.transform.position = new Vector3(shockwave.transform.position.x,start_y - transform.localScale.x*2);
 		var bullet = shockwave.GetComponent<Bullet>();
-		bullet.velocity = new Vector2(0,16);
+		bullet.velocity = shockwave.transform.rotation * new Vector2(0,16);
 		bullet.lifeTime = 5;
 
 		start = transform.position;

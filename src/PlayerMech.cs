@@ -406,6 +406,10 @@ public class PlayerMech: MonoBehaviour, PlayerCamera {
 			punch.GetComponent<ReflectChargeShot> ().launchVelocity = new Vector2 (RightFacing * 1.5F, 0);
 			punchCooldownTimer = punchCooldown;
 		}
+		if (Input.GetButtonDown ("Fire") && !using_laser) {
+			using_laser = true;
+			StartCoroutine (LaserAttack ());
+		}
 
 		// Disabled movement clears input only after the punch check, so steering and jumping stop
 		// while attacks still fire.

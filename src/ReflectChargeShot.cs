@@ -9,16 +9,20 @@ public class ReflectChargeShot : MonoBehaviour
 {
     public Vector2 launchVelocity;
 
+    void Start()
+    {
+        GetComponent<Bullet>().velocity = launchVelocity;
+    }
+
     void Update()
     {
         Bullet punch = GetComponent<Bullet>();
-        punch.velocity = launchVelocity;
-
         Bounds bounds = GetComponent<Collider2D>().bounds;
         foreach (Collider2D collider in Physics2D.OverlapAreaAll(bounds.max, bounds.min))
         {
+            // A shot already sent back hurts what the punch hurts, so it is not turned again.
             Bullet shot = collider.GetComponent<Bullet>();
-            if (shot != null && shot != punch && shot.layerMask != punch.layerMask)
+            if (shot != null && shot.layerMask != punch.layerMask)
             {
                 shot.velocity = -shot.velocity;
                 shot.layerMask = punch.layerMask;
