@@ -19,6 +19,7 @@ public class Weapon : MonoBehaviour {
 	/// </summary>
 	public void SetPowerupWeapon (string name) {
 		powerUpWeapon = ScriptableObject.CreateInstance(name) as WeaponBase;
+		powerUpWeapon.name = name;
 		powerUpWeapon.owner = this;
 		powerUpWeapon.Initialize();
 
