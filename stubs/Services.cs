@@ -58,7 +58,6 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message) { }
         public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0) { }
