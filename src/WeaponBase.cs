@@ -21,18 +21,18 @@ public class WeaponBase : ScriptableObject
 
     float shotTimer;
 
-    public virtual void Initialize()
+    public void Initialize()
     {
         currentAmmo = totalAmmo;
         shotTimer = 0;
     }
 
-    public virtual void WeaponUpdate(float dt)
+    public void WeaponUpdate(float dt)
     {
         shotTimer -= dt;
     }
 
-    public virtual void Shoot(float dt)
+    public void Shoot(float dt)
     {
         if (shotTimer > 0)
             return;
@@ -52,7 +52,7 @@ public class WeaponBase : ScriptableObject
             currentAmmo--;
     }
 
-    public virtual float GetAmmoPercent()
+    public float GetAmmoPercent()
     {
         return totalAmmo > 0 ? currentAmmo / (float)totalAmmo : 1f;
     }

@@ -21,7 +21,7 @@ namespace UnityEngine
         static int suspend;
         static string pendingScene;
         static float fixedTime;
-        internal static int frame;
+        static int frame;
         internal static string activeScene = "";
         internal static System.Random random = new System.Random(1);
 
