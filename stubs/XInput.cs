@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace XInputDotNetPure
 {
-    public enum PlayerIndex { One, Two, Three, Four }
+    public enum PlayerIndex { One }
 
     public static class GamePad
     {
