@@ -220,12 +220,9 @@ public class PlatformerController : MonoBehaviour {
             {
                 preferredDirection = -1;
             }
-            // Folds angles in (90,180] down to (0,90] so they compare to slopeLimit; 140 becomes
-            // 50.
-            while(angle > 90)
-            {
-                angle-= 90;
-            }
+            // The slope's angle from flat, uphill or downhill, to compare to slopeLimit; 140 and 40
+            // both become 50.
+            angle = Mathf.Abs(angle - 90);
 
         }
 
@@ -260,10 +257,7 @@ public class PlatformerController : MonoBehaviour {
                 if (hit)
                 {
                     angle = Vector2.Angle(hit.normal, Vector2.right * dir);
-                    while (angle > 90)
-                    {
-                        angle -= 90;
-                    }
+                    angle = Mathf.Abs(angle - 90);
                 }
                 // if the slope is less than our allowed slope limit
                 if (hit && angle < slopeLimit)

@@ -14,7 +14,11 @@ public partial class TileController
 
         foreach (TileInstance ti in collision.tile_list)
         {
-            if (fallThrough && ti.OneWay == "Top")
+            // A one-way tile is met only from its open side: the feet at or above a "Top" tile,
+            // the head at or below a "Bottom" one.
+            if (ti.OneWay == "Top" && (fallThrough || position.y < Tile_Resolve_Y(ti, 1, false) - resolve_dist))
+                continue;
+            if (ti.OneWay == "Bottom" && position.y > Tile_Resolve_Y(ti, -1, false) + resolve_dist)
                 continue;
             ResolveTileY(ti, ref velocity, ref position);
         }

@@ -274,7 +274,6 @@ public partial class TileController : MonoBehaviour {
 
             // Calculate New Normal
             slopeNormal = new Vector2(-slopeVect.y, slopeVect.x);
-            slopeNormal *= diagDir;
             lastCollisionNormal = slopeNormal;
 
             if(diagDir == 1)

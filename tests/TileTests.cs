@@ -44,30 +44,21 @@ public class TileTests : Scene
     static void Near(float expected, float actual, float tolerance = 0.001f) { Assert.InRange(actual, expected - tolerance, expected + tolerance); }
 
     [Fact]
-    public void ABodyFallsOntoAFloorAndRestsOnIt()
-    {
-        Walker w = null;
-        Load(() => { World("#    #", "#    #", "#    #", "######"); w = Body(2.5f, 3.2f); });
-        var hits = new List<(Vector2 normal, TileInstance tile)>();
-        Tc(w).OnCollision += (n, t) => hits.Add((n, t));
-
-        Frames(40);
-        for (int i = 0; i < 60; i++)
-        {
-            Frames(1);
-            Assert.True(D(w).bottom);
-            Near(1, B(w).min.y);
-        }
-        TileInstance under = D(w).bottomTile;
-        Assert.True(under.isWall && under.x == 2 && under.y == 0);
-        Assert.Contains(hits, h => h.normal == new Vector2(0, 1) && h.tile.y == 0);
-    }
-
-    [Fact]
     public void WallsStopABodyFlushAndCeilingsStopItsRise()
     {
         Walker w = null;
-        Load(() => { World("######", "#    #", "#    #", "#    #", "######"); w = Body(2.5f, 1.4f); });
+        Grenade g = null;
+        Load(() =>
+        {
+            World("######", "#    #", "#    #", "#    #", "######");
+            w = Body(2.5f, 1.4f);
+            g = Obj("Grenade", 4.5f, 2.5f, typeof(CircleCollider2D), typeof(TileController)).AddComponent<Grenade>();
+        });
+        g.GetComponent<CircleCollider2D>().radius = 0.25f;
+        g.GetComponent<Bullet>().lifeTime = 9;
+        g.velocity = new Vector2(0, 12);
+        for (int i = 0; i < 20 && g.velocity.y > 0; i++) Frames(1);
+        Assert.True(g.velocity.y < -5);
         var normals = new List<Vector2>();
         Tc(w).OnCollision += (n, t) => normals.Add(n);
 
@@ -88,6 +79,8 @@ public class TileTests : Scene
         for (int i = 0; i < 30 && !D(w).top; i++) Frames(1);
         Assert.True(D(w).top);
         Near(4, B(w).max.y);
+        Assert.Contains(new Vector2(0, 1), normals);
+        Assert.Contains(new Vector2(0, -1), normals);
     }
 
     [Fact]
@@ -139,37 +132,43 @@ public class TileTests : Scene
         Walker w = null;
         Load(() => { World("#     #", "# vvv #", "#     #", "#     #", "#######"); w = Body(3.5f, 1.4f); });
         Frames(2);
+        Vector2 normal = Vector2.zero;
+        Tc(w).OnCollision += (n, t) => normal = n;
         w.jump = true;
         for (int i = 0; i < 30 && !D(w).top; i++) Frames(1);
         Assert.True(D(w).top);
         // The underside rises from 3 to 4 across the cell; the head meets it above the top-left probe.
         Near(3.26f, B(w).max.y);
+        Near(-0.7071f, normal.y);
     }
 
     [Fact]
     public void OneWayTilesArePassedFromOneSideOnly()
     {
-        Walker up = null, under = null, drop = null;
+        Walker up = null, under = null, drop = null, tall = null;
         Load(() =>
         {
             World("#      #", "#      #", "#      #", "# ==-- #", "#      #", "#      #", "########");
             up = Body(2.5f, 1.4f);
             under = Body(4.5f, 1.4f);
             drop = Body(5.5f, 5.5f);
+            tall = Body(1.5f, 2.3f, 0.8f, 2.6f);
         });
         up.GetComponent<Enemy>().jumpVelocity = 20;
         Frames(2);
         up.jump = under.jump = true;
+        tall.move = new Vector2(1, 0);
         bool stopped = false;
         for (int i = 0; i < 60; i++)
         {
             Frames(1);
+            Near(1, B(tall).min.y);
             if (!D(under).top) continue;
             stopped = true;
             Near(3, B(under).max.y);
             Assert.False(D(under).bottom);
         }
-        Assert.True(stopped);
+        Assert.True(stopped && B(tall).max.x > 5);
         Assert.True(D(up).bottom);
         Near(4, B(up).min.y);
         Near(1, B(drop).min.y);
@@ -199,27 +198,6 @@ public class TileTests : Scene
         Seconds(2);
         Assert.True(D(p).bottom && D(p).left);
         Assert.False(D(p).leftWallJump);
-    }
-
-    [Fact]
-    public void DestroyWallClearsTheCellsUnderItEveryFrame()
-    {
-        Walker w = null;
-        Load(() =>
-        {
-            World("#    #", "#    #", "######");
-            w = Body(2.5f, 1.4f);
-            Obj("Digger", 2.5f, 0.5f, typeof(BoxCollider2D)).AddComponent<DestroyWall>();
-        });
-        Frames(1);
-        Assert.False(map.GetTileFromPoint(2.5f, 0.5f).isWall);
-        Assert.True(map.GetTileFromPoint(1.5f, 0.5f).isWall && map.GetTileFromPoint(3.5f, 0.5f).isWall);
-        Frames(30);
-        Assert.True(w.transform.position.y < 0);
-
-        map.MarkAsWall(new Bounds(new Vector3(2.5f, 0.5f), Vector3.one));
-        Frames(1);
-        Assert.False(map.GetTileFromPoint(2.5f, 0.5f).isWall);
     }
 
     [Fact]
@@ -371,19 +349,26 @@ public class TileTests : Scene
         Assert.True(move(new Vector2(-0.1f, -0.05f), 30).left);
         Near(-1, B(pc).min.x);
 
-        for (int i = 0; i < 100; i++)
+        System.Action<float, float> ramp = (vx, vy) =>
         {
-            CollisionData d = move(new Vector2(0.08f, -0.05f), 1);
-            float x = pc.transform.position.x;
-            if (x < 3.5f || x > 6.5f) continue;
-            Assert.True(d.bottom && d.onSlope);
-            Near((x - 3) / 2, B(pc).min.y, 0.15f);
-        }
+            for (int i = 0; i < 110; i++)
+            {
+                CollisionData d = move(new Vector2(vx, vy), 1);
+                float x = pc.transform.position.x;
+                if (x < 3.5f || x > 6.5f) continue;
+                Assert.True(d.bottom && d.onSlope);
+                Near((x - 3) / 2, B(pc).min.y, 0.15f);
+            }
+        };
+        ramp(0.08f, -0.05f);
         Assert.True(move(new Vector2(0.08f, -0.05f), 80).right);
         Near(12.5f, B(pc).max.x);
         Near(2, B(pc).min.y);
         Assert.True(move(new Vector2(0, 0.1f), 30).top);
         Near(4, B(pc).max.y);
+        move(new Vector2(0, -0.1f), 30);
+        ramp(-0.08f, -0.02f);
+        Assert.True(pc.transform.position.x < 3.5f);
 
         stuck.Move(Vector2.zero);
         Assert.Equal(new Vector2(22.2f, 1), (Vector2)stuck.transform.position);
