@@ -310,6 +310,7 @@ public class BossDialogue : DialogueTrigger
             }
             player.transform.Find("PlayerGun").GetComponent<SpriteRenderer>().enabled = true;
             player.GetComponent<Weapon>().canShoot = true;
+            player.GetComponent<Player>().canMove = true;
         }
 
 		if (eventName == "BeginFight")

@@ -71,6 +71,12 @@ public class DialogueBox : MonoBehaviour
         transform.localPosition = to;
     }
 
+    // Submit is read only while the game runs, so that the pause menu's presses leave the line.
+    static bool Submit()
+    {
+        return Time.timeScale != 0 && Input.GetButtonDown("Submit");
+    }
+
     /// <summary>
     /// Plays one entry now: its speaker, its talking animation, its text, the wait and its event.
     /// </summary>
@@ -90,7 +96,7 @@ public class DialogueBox : MonoBehaviour
         text.text = "";
         while (text.text.Length < line.Length && !s.skipDialogue)
         {
-            if (entry.CanBeSkipped && Input.GetButtonDown("Submit"))
+            if (entry.CanBeSkipped && Submit())
             {
                 text.text = line;
                 // The press that finished the line must not also advance it.
@@ -104,7 +110,7 @@ public class DialogueBox : MonoBehaviour
 
         if (entry.buttonAdvance)
         {
-            while (!Input.GetButtonDown("Submit") && !s.skipDialogue)
+            while (!Submit() && !s.skipDialogue)
                 yield return null;
             // The next line starts on the next frame, so this press does not also skip its typing.
             yield return null;

@@ -3,20 +3,22 @@ using UnityEngine.SceneManagement;
 
 /// <summary>
 /// Fires once per run: the first time the Player walks into its collider, or at Start when it has
-/// none, it starts its dialogue and records that in SessionData. When the scene is loaded again it
-/// raises OnAlreadyTriggered at Start instead.
+/// none, it starts its dialogue and records that in SessionData. A dialogue waits while the text box
+/// plays another. When the scene is loaded again it raises OnAlreadyTriggered on its first Update
+/// instead.
 /// </summary>
 public class TriggerOnce : MonoBehaviour
 {
     public delegate void AlreadyTriggered();
     /// <summary>
-    /// Subscribe in Awake: it is raised in Start.
+    /// Subscribe in Awake or Start: it is raised on the first Update, once every Start has run.
     /// </summary>
     public event AlreadyTriggered OnAlreadyTriggered;
 
     public DialogueAsset dialogue;
 
     bool triggered;
+    bool retry;
 
     string Key
     {
@@ -27,9 +29,7 @@ public class TriggerOnce : MonoBehaviour
     {
         if (Singleton<SessionData>.Instance.GetInt(Key, 0) != 0)
         {
-            triggered = true;
-            if (OnAlreadyTriggered != null)
-                OnAlreadyTriggered();
+            triggered = retry = true;
         }
         else if (GetComponent<Collider2D>() == null)
         {
@@ -39,6 +39,9 @@ public class TriggerOnce : MonoBehaviour
 
     void Update()
     {
+        if (retry && OnAlreadyTriggered != null)
+            OnAlreadyTriggered();
+        retry = false;
         if (triggered)
             return;
 
@@ -47,7 +50,8 @@ public class TriggerOnce : MonoBehaviour
         {
             if (collider.gameObject.tag == "Player")
             {
-                Trigger();
+                if (dialogue == null || !GameObject.Find("TextBox").GetComponent<DialogueBox>().enabled)
+                    Trigger();
                 return;
             }
         }

@@ -100,6 +100,11 @@ public class DialogueTests : Scene
         Assert.Equal(0, box.transform.localPosition.y);
         Assert.InRange(Said.Length, 4, 7);
         Assert.True(box.speakerName.text == "Ann" && Get<Animator>("Talker").GetBool("Talking"));
+        string typed = Said;
+        Time.timeScale = 0;
+        Press("Submit");
+        Assert.Equal(typed, Said);
+        Time.timeScale = 1;
         Press("Submit");
         Seconds(1);
         Assert.True(Said == "Hello there" && events.log.Count == 0);
@@ -118,7 +123,8 @@ public class DialogueTests : Scene
     {
         int calls = 0;
         var d = Say("-Hi");
-        Load(() => { Level(d); Add<TriggerOnce>("NoCollider"); });
+        var next = Say("-Bye");
+        Load(() => { Level(d); Add<TriggerOnce>("NoCollider"); Obj("Next", 8, 3, typeof(BoxCollider2D)).AddComponent<TriggerOnce>().dialogue = next; });
         Get<TriggerOnce>("Trigger").OnAlreadyTriggered += () => calls++;
         Frames(5);
         Assert.False(box.enabled);
@@ -126,6 +132,10 @@ public class DialogueTests : Scene
         player.transform.position = new Vector3(6, 3);
         Frames(1);
         Assert.True(box.enabled && box.s.dialogue == d && calls == 0);
+        player.transform.position = new Vector3(8, 3);
+        Next();
+        Seconds(0.5f);
+        Assert.True(box.enabled && box.s.dialogue == next);
 
         Load(() => Level(d));
         Get<TriggerOnce>("Trigger").OnAlreadyTriggered += () => calls++;
@@ -234,6 +244,12 @@ public class DialogueTests : Scene
         Near(20, 7, Find("Main Camera").transform.position);
         Assert.True(Cam.canMove && Get<Tiled2Unity.TiledMap>("Map").GetTileFromPoint(12, 4).isWall);
         Assert.True(Armed(player) && Get<Boss_01>("Boss1").enabled && Played.Contains("Music"));
+        Engine.SetAxis("Horizontal", 1);
+        Engine.SetButton("Fire", true);
+        Frames(1);
+        Assert.True(player.velocity.x > 0 && Played.Contains("event:/WeaponBase"));
+        Engine.SetAxis("Horizontal", 0);
+        Engine.SetButton("Fire", false);
     }
 
     [Fact]
@@ -278,7 +294,7 @@ public class DialogueTests : Scene
         Frames(1);
         FightReady();
         Near(16, 3, player.transform.position);
-        Assert.True(player.canMove && Get<Animator>("Boss1_Slug").GetBool("StartImmediatly"));
+        Assert.True(player.forceInput == Vector2.zero && player.canMove && Get<Animator>("Boss1_Slug").GetBool("StartImmediatly"));
         Assert.Equal(4, Find("Boulder").transform.position.y);
         Assert.True(!Played.Contains("Fill") && Find("Trigger") == null && !Shown);
     }
