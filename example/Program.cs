@@ -169,6 +169,7 @@ static class Program
         p.fallMinimum = -20;
         p.floorJumpTime = 0.1f;
         p.wallJumpTime = 0.1f;
+        p.dashVelocity = 12;
         p.layerMask = LayerMask.GetMask("Enemy", "Death");
         p.WalkEvent = "event:/Walk";
         p.JumpEvent = "event:/Jump";

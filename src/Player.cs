@@ -500,6 +500,8 @@ public class Player : MonoBehaviour, PlayerCamera
 		{
 			FMOD.Studio.PLAYBACK_STATE wallSlideState;
 			wallSlide.getPlaybackState(out wallSlideState);
+			if (wallSlideState == FMOD.Studio.PLAYBACK_STATE.STOPPED)
+				wallSlide.start();
 
 			var pos = wallSlideFX.transform.localPosition;
 			pos.x = input.x * 0.3f;

@@ -49,7 +49,7 @@ public class ShieldGuy : EnemyBase
     while (true) {
       inputVec.x = moveDir;
       Vector2 position = owner.transform.position - new Vector3(0, owner.transform.localScale.y / 2, 0);
-      TileInstance next_ti = map.GetTileFromPoint(position.x + moveDir * 0.5f, position.y + 0.5f);
+      TileInstance next_ti = map.GetTileFromPoint(position.x + moveDir * 0.51f, position.y + 0.5f);
       TileInstance corner_ti = map.GetTileFromPoint(position.x + moveDir * 0.5f, position.y - 0.5f);
 
       if (next_ti.tileRef.id != 0 || (!corner_ti.tileRef.isWall && corner_ti.tileRef.OneWay != "Top")) {

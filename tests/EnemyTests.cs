@@ -243,6 +243,12 @@ public class EnemyTests : Scene
         Assert.True(Of<Health>(e).CurrentHealth == 2 && Mathf.Abs(X(e) - x) < 0.05f);
         Seconds(2);
         Assert.True(!Anim(e, "Eat") && Mathf.Abs(X(e) - x) > 0.3f);
+        // One tile wide, it turns flush against a wall on either side.
+        Load(() => { Map("#     #", "#######"); SpawnPlayer(9, 1.8f); e = SpawnEnemy<ShieldGuy>("Guy", 3.5f, 1.5f); });
+        int turns = 0;
+        for (int i = 0; i < 600; i++, Frames(1))
+            turns += (turns % 2 == 0 ? X(e) < 1.51f : X(e) > 5.49f) ? 1 : 0;
+        Assert.True(turns > 2);
     }
 
     [Fact]

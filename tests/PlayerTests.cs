@@ -19,7 +19,7 @@ public class PlayerTests : Scene
         {
             Map(rows);
             p = SpawnPlayer(x, y);
-            p.LandEvent = "Land"; p.HurtEvent = "Hurt"; p.DeathEvent = "Death"; p.DashEvent = "Dash";
+            p.LandEvent = "Land"; p.HurtEvent = "Hurt"; p.DeathEvent = "Death"; p.DashEvent = "Dash"; p.WallSlideEvent = "Slide";
             if (more != null) more();
         });
     }
@@ -123,7 +123,7 @@ public class PlayerTests : Scene
         Assert.True(p.velocity.y < 0);
         Walk(1);
         Frames(20);
-        Assert.True(p.OnWall && Sliding);
+        Assert.True(p.OnWall && Sliding && Count("Slide") == 1);
         Assert.Equal(-2, p.velocity.y);
         Tap("Jump");
         Near(-6, p.velocity.x);
@@ -132,6 +132,8 @@ public class PlayerTests : Scene
         Assert.False(Sliding);
         Tap("Dash");
         Assert.Equal(2, Count("Dash"));
+        Until(() => p.OnWall);
+        Assert.Equal(2, Count("Slide"));
     }
 
     [Fact]
