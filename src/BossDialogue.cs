@@ -274,7 +274,7 @@ public class BossDialogue : DialogueTrigger
             float incr_percent = 1f / bossHealthBar.NumberOfBars;
             for (int i = 0; i < bossHealthBar.NumberOfBars; i++)
             {
-                bossHealthBar.barsActive = i;
+                bossHealthBar.barsActive = i + 1;
                 if (!fastStart)
                 {
                     var fillSound = FMODUnity.RuntimeManager.CreateInstance(FillSound);

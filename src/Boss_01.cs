@@ -142,11 +142,15 @@ class Boss_01 : MonoBehaviour
 		{
 			Destroy(obj);
 		}
-		// laserSound is only non-null while the laser is firing; LaserAttack sets it back to null
-		// once the beam ends.
+		// laserSound is only non-null while the laser is firing, and chargeSound while it charges;
+		// LaserAttack sets each back to null once it ends.
 		if(laserSound != null)
 		{
 			laserSound.stop(FMOD.Studio.STOP_MODE.IMMEDIATE);
+		}
+		if(chargeSound != null)
+		{
+			chargeSound.stop(FMOD.Studio.STOP_MODE.IMMEDIATE);
 		}
 		
 		Animator anim = GetComponent<Animator>();
@@ -386,6 +390,7 @@ class Boss_01 : MonoBehaviour
 	public float LaserChargeTime = 1.0f;
 	
 	FMOD.Studio.EventInstance laserSound;
+	FMOD.Studio.EventInstance chargeSound;
 	
 	
 	IEnumerator LaserAttack()
@@ -409,7 +414,7 @@ class Boss_01 : MonoBehaviour
 		createdObjects.Add (chargeBall);
 		var anim = chargeBall.GetComponent<Animator>();
 
-		var chargeSound = Global.PlayLoopingSound(LaserChargeSound);
+		chargeSound = Global.PlayLoopingSound(LaserChargeSound);
 		Global.ShakeCamera(0.05f, 0.05f, LaserChargeTime);
 		yield return Util.OverTime(LaserChargeTime, (float p) => {
 			float s = Easings.outCubic(p, 0, 1, 1);
@@ -423,6 +428,7 @@ class Boss_01 : MonoBehaviour
 
 		chargeSound.stop(FMOD.Studio.STOP_MODE.IMMEDIATE);
 		chargeSound.release();
+		chargeSound = null;
 		
 		createdObjects.Remove(chargeBall);
 		Destroy (chargeBall);

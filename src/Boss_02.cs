@@ -223,8 +223,10 @@ class Boss_02 : MonoBehaviour
 			// The ring spreads out for about two units, then freezes before every bullet is aimed
 			// at a single point.
 			yield return new WaitForSeconds(2 / Pattern3SpreadSpeed);
+			// A bullet that already hit a wall or the player is gone and is skipped.
 			foreach(GameObject b in bullets)
 			{
+				if(b == null) continue;
 				b.GetComponent<Bullet>().velocity = new Vector2(0,0);
 			}
 
@@ -238,6 +240,7 @@ class Boss_02 : MonoBehaviour
 			Debug.DrawLine(startPos, endPos);
 			foreach(GameObject b in bullets)
 			{
+				if(b == null) continue;
 				var bPos = (Vector2)b.transform.position;
 				b.GetComponent<Bullet>().velocity = (endPos-bPos).normalized*10;
 

@@ -31,6 +31,8 @@ public abstract class EnemyBase : MonoBehaviour {
   public void UpdateEnemy(ref Vector2 input, ref bool jumping) {
     if (player == null) {
       playerObj = GameObject.FindGameObjectWithTag("Player");
+      // With no player in the scene the enemy has nothing to act on this frame.
+      if (!playerObj) return;
       player = playerObj.GetComponent<Player>();
     }
 

@@ -27,8 +27,8 @@ public class ParallaxScrolling : MonoBehaviour {
 		// Half the visible width, taken from the half height and the screen aspect.
 		camSize.x = camSize.y * Screen.width / Screen.height;
 		
-		// This must run before cloning. Instantiate copies this reference, so every clone keeps
-		// pointing at the original for tint copying.
+		// Instantiate points a clone's reference to its original at the clone itself, so each clone
+		// is pointed back at the original below for tint copying.
 		if (!clone) {
 			parentParallax = gameObject;
 		}
@@ -46,10 +46,11 @@ public class ParallaxScrolling : MonoBehaviour {
 					GameObject clonedImage = Instantiate(gameObject) as GameObject;
 					ParallaxScrolling parallax = clonedImage.GetComponent<ParallaxScrolling>();
 					parallax.offset = offset + new Vector3((imageSize.x * 2f + loopXOffset) * i, 0, 0);
-					// A wrapping copy jumps over the whole row of copies, so the tiles never
-					// overlap.
-					parallax.jumpScale = imageXCloneAmount;
+					// A wrapping tile jumps over the whole row, its copies and the original, so the
+					// tiles never overlap.
+					parallax.jumpScale = jumpScale = imageXCloneAmount + 1;
 					parallax.clone = true;
+					parallax.parentParallax = gameObject;
 				}
 			}
 
@@ -59,8 +60,9 @@ public class ParallaxScrolling : MonoBehaviour {
 					GameObject clonedImage = Instantiate(gameObject) as GameObject;
 					ParallaxScrolling parallax = clonedImage.GetComponent<ParallaxScrolling>();
 					parallax.offset = offset + new Vector3(0, (imageSize.y * 2f + loopYOffset) * i, 0);
-					parallax.jumpScale = imageYCloneAmount;
+					parallax.jumpScale = jumpScale = imageYCloneAmount + 1;
 					parallax.clone = true;
+					parallax.parentParallax = gameObject;
 				}
 			}
 			//Horizontal + Vertical
@@ -77,8 +79,9 @@ public class ParallaxScrolling : MonoBehaviour {
 						GameObject clonedImage = Instantiate(gameObject) as GameObject;
 						ParallaxScrolling parallax = clonedImage.GetComponent<ParallaxScrolling>();
 						parallax.offset = offset + new Vector3((imageSize.x * 2f + loopXOffset) * xCounter, (imageSize.y * 2f + loopYOffset) * yCounter, 0);
-						parallax.jumpScale = imageCloneAmount;
+						parallax.jumpScale = jumpScale = imageCloneAmount + 1;
 						parallax.clone = true;
+						parallax.parentParallax = gameObject;
 					}
 				}
 			}

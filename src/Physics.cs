@@ -137,15 +137,17 @@ public class Physics
                 {
                     return null;
                 }
+                // The penetration is how far the circle reaches past the tile face, signed toward
+                // the tile.
                 if (Mathf.Abs(dir.x) > Mathf.Abs(dir.y))
                 {
                     info.normal = new Vector2(1, 0);
-                    info.penetration = tileCenter.x - info.contactPoint.x;
+                    info.penetration = p1.x - Mathf.Sign(dir.x) * c1.radius - info.contactPoint.x;
                 }
                 else
                 {
                     info.normal = new Vector2(0, 1);
-                    info.penetration = tileCenter.y - info.contactPoint.y;
+                    info.penetration = p1.y - Mathf.Sign(dir.y) * c1.radius - info.contactPoint.y;
                 }
      
                 Debug.DrawLine(p1, p1 + info.normal,Color.black);

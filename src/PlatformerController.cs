@@ -79,12 +79,11 @@ public class PlatformerController : MonoBehaviour {
         collisionData.Reset();
 
         // A zero-length raycast acts as a point overlap test. If the character's center is inside
-        // a collider on the mask, it is pushed out and the normal move is skipped for this frame.
+        // a polygon collider on the mask, it is pushed out and the normal move is skipped for this
+        // frame; inside any other collider it moves as usual.
         RaycastHit2D hit = Physics2D.Raycast(transform.position, new Vector2(0, 0),0, collisionMask);
-        if (hit && hit.collider) {
+        if (hit && hit.collider is PolygonCollider2D) {
 
-            // The pushout assumes the overlapped collider is a PolygonCollider2D; any other type
-            // makes poly null.
             PolygonCollider2D poly = hit.collider as PolygonCollider2D;
 
             

@@ -381,7 +381,7 @@ public class Player : MonoBehaviour, PlayerCamera
 		controller.fallThrough = false;
 		// Hitting a wall ends any dash and zeroes horizontal speed, so the eased dash cannot keep
 		// pushing into the tile.
-		if ((dashTimer >= 0 && controller.collisionData.left) || controller.collisionData.right)
+		if (dashTimer >= 0 && (controller.collisionData.left || controller.collisionData.right))
 		{
 			dashTimer = 0;
 			velocity.x = 0;
@@ -660,7 +660,7 @@ public class Player : MonoBehaviour, PlayerCamera
 
 			velocity.x = Mathf.SmoothDamp(
 				velocity.x,
-				Mathf.Sign(-delta_x) * moveSpeed * ((abs_delta_x < 0) ? abs_delta_x : 1f),
+				Mathf.Sign(-delta_x) * moveSpeed * ((abs_delta_x < 1) ? abs_delta_x : 1f),
 				ref velocityXSmoothing,
 				controller.collisionData.bottom ? accelerationTimeGround : accelerationTimeAir
 			);

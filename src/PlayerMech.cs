@@ -26,7 +26,7 @@ public class PlayerMech: MonoBehaviour, PlayerCamera {
     Vector2 lastJumpPoint;
     float floorJumpTimer;
     bool floorJumpFlag;
-    float floorJumpTime;
+    float floorJumpTime = 0.1f;
 
     float startJumpHeight = 0f;
 

@@ -19,8 +19,8 @@ public class SpaceTrigger : DialogueTrigger {
         Time.timeScale = .1f;
         yield return new WaitForSeconds(.1f);
 
-        // The result is not yielded, so this ramp never runs and time jumps straight back to 1.
-        Util.OverTime(.15f, p =>
+        // Time then ramps back up to normal.
+        yield return Util.OverTime(.15f, p =>
         {
             Time.timeScale = .1f + p * (1 - .1f);
         });

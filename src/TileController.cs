@@ -191,7 +191,7 @@ public partial class TileController : MonoBehaviour {
         float slopeAngle = Mathf.Atan2(slope.y, slope.x);
 
         // Walkable means within 45 degrees of horizontal, in either direction.
-        return (slopeAngle <= minSlopeAngle || slopeAngle >= maxSlopeAngle );
+        return (slopeAngle <= minSlopeAngle && slopeAngle >= maxSlopeAngle );
     }
 
     void ReactCollision (ref float velocity, Vector2 normal, TileInstance ti) {

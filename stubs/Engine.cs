@@ -248,7 +248,8 @@ namespace UnityEngine
 
         /// <summary>
         /// Clones an object as Instantiate does: public and [SerializeField] fields are carried over,
-        /// lists and arrays copied, everything else fresh; a game object brings its children.
+        /// lists and arrays copied, everything else fresh; a game object brings its children, and a
+        /// field that refers to a part of the original refers to that part of the clone.
         /// </summary>
         internal static Object Clone(Object original, Action<GameObject> place)
         {
@@ -261,10 +262,14 @@ namespace UnityEngine
             }
             var source = original as GameObject ?? ((Component)original).gameObject;
             GameObject clone;
+            var copies = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
             suspend++;
             try
             {
-                clone = CloneObject(source, null);
+                clone = CloneObject(source, null, copies);
+                foreach (var copy in copies.Values.OfType<Component>())
+                    foreach (var f in SerializedFields(copy.GetType()))
+                        if (f.GetValue(copy) is Object o && copies.TryGetValue(o, out var mapped)) f.SetValue(copy, mapped);
                 clone.name = source.name + "(Clone)";
                 place?.Invoke(clone);
             }
@@ -273,7 +278,7 @@ namespace UnityEngine
             return original is Component comp ? clone.GetComponent(comp.GetType()) : clone;
         }
 
-        static GameObject CloneObject(GameObject source, Transform parent)
+        static GameObject CloneObject(GameObject source, Transform parent, Dictionary<Object, Object> copies)
         {
             var go = new GameObject(source.name) { tag = source.tag, layer = source.layer };
             if (source.transform is RectTransform rect)
@@ -289,9 +294,12 @@ namespace UnityEngine
                 copy.gameObject = go;
                 CopyFields(c, copy);
                 go.components.Add(copy);
+                copies[c] = copy;
             }
+            copies[source] = go;
+            copies[source.transform] = go.transform;
             if (!source.activeSelf) go.SetActive(false);
-            foreach (var child in source.transform.children) CloneObject(child.gameObject, go.transform);
+            foreach (var child in source.transform.children) CloneObject(child.gameObject, go.transform, copies);
             return go;
         }
 

@@ -1,7 +1,9 @@
 // Stand-in for the FMOD Studio sound engine (FMOD.Studio, FMODUnity): event instances and buses
-// keep their playback state and levels, and every event started is listed by path. No sound.
+// keep their playback state and levels, and every event started, and every one still playing, is
+// listed by path. No sound.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace FMOD.Studio
 {
@@ -65,6 +67,11 @@ namespace FMODUnity
 
         /// <summary>The path of every event started, in order.</summary>
         public static List<string> Started { get; } = new List<string>();
+        /// <summary>The path of every event instance still playing.</summary>
+        public static List<string> Playing
+        {
+            get { return instances.Where(e => { e.getPlaybackState(out var state); return state == PLAYBACK_STATE.PLAYING; }).Select(e => e.path).ToList(); }
+        }
         public static StudioSystem StudioSystem { get; } = new StudioSystem();
 
         public static EventInstance CreateInstance(string path)

@@ -88,6 +88,7 @@ namespace UnityEngine
         public Component GetComponent(Type type) { return components.FirstOrDefault(c => type.IsInstanceOfType(c)); }
         public T GetComponent<T>()
         {
+            if (destroyed) throw new MissingReferenceException("The " + name + " object has been destroyed but is still being accessed.");
             foreach (var c in components) if (c is T t) return t;
             return default(T);
         }
@@ -291,6 +292,8 @@ namespace UnityEngine
     {
         public Vector2 sizeDelta { get; set; }
     }
+
+    public class MissingReferenceException : Exception { public MissingReferenceException(string message) : base(message) { } }
 
     public class YieldInstruction { }
 

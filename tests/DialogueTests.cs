@@ -328,7 +328,7 @@ public class DialogueTests : Scene
         Assert.Equal(new Vector2(-150, 5), Get<SpinAround>("BigAsteroid").velocity);
         Seconds(2);
         Assert.True(Time.timeScale == 1 && !Shown);
-        Seconds(1.5f);
+        Seconds(1.8f);
         engine.getPlaybackState(out var state);
         Assert.True(wipe.color.a > 0.9f && state == FMOD.Studio.PLAYBACK_STATE.STOPPED);
         Assert.Equal("FinalLevel", Active);

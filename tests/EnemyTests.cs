@@ -158,6 +158,9 @@ public class EnemyTests : Scene
         Hit(far);
         Frames(30);
         Assert.True(Of<Lunger>(far).active && X(far) < 21);
+        // With the player gone the woken lungers wait instead of failing every frame.
+        Object.Destroy(GameObject.Find("Player"));
+        Frames(2);
     }
 
     [Fact]
@@ -287,6 +290,7 @@ public class EnemyTests : Scene
             boss.endDialogue = end;
             boss.deathRotateSpeed = 360;
             boss.BulletDeflectEvent = "event:/Deflect";
+            boss.LaserChargeSound = "event:/Charge";
         });
         var seq = new List<string>();
         string was = null;
@@ -317,9 +321,11 @@ public class EnemyTests : Scene
         Hit(mech, 4);
         Frames(1);
         Assert.True(Of<Health>(boss).CurrentHealth == 5 && Played.Contains("event:/Deflect") && Of<Bar>(GameObject.Find("Boss_Health").transform).barsActive == 6);
+        // Killed while it charges a laser, its charge sound stops.
+        for (int i = 0; i < 1200 && !Clone("ChargeBall"); i++) Frames(1);
         Hit(mech, 6);
         Seconds(1.5f);
-        Assert.True(Clone("GenadeExplode") && mech.eulerAngles.z != 0 && boss.dead);
+        Assert.True(Clone("GenadeExplode") && mech.eulerAngles.z != 0 && boss.dead && !FMODUnity.RuntimeManager.Playing.Contains("event:/Charge"));
         Seconds(1);
         Assert.True(mech == null && !p.canMove && !box.enabled);
         Seconds(1);
@@ -332,7 +338,8 @@ public class EnemyTests : Scene
         Boss_02 boss = null;
         Load(() =>
         {
-            Level(24, 16);
+            // Narrow, so that a ring's bullets meet the walls while it spreads.
+            Level(14, 16);
             BulletPrefab("Prefabs/BossBullet", "Player");
             BulletPrefab("Prefabs/BossBulletRound", "Player");
             boss = Obj("Boss", 12, 12, typeof(SpriteRenderer), typeof(Health)).AddComponent<Boss_02>();
@@ -437,6 +444,16 @@ public class EnemyTests : Scene
         Assert.True(Played.Count(e => e == "event:/Land") == 3 && GamepadVibrate.rumbleTime == 0.1f);
         m.gameObject.SendMessage("WalkEvent");
         Assert.True(Played.Contains("event:/Walk") && GamepadVibrate.rumbleTime == 0.05f);
+        // Walked off the block, it can still jump a few frames later.
+        m.transform.position = new Vector3(11, 4.5f);
+        Engine.SetAxis("Horizontal", 1);
+        for (int i = 0; i < 60 && (m.OnGround || m.velocity.y == 0); i++) Frames(1);
+        Frames(2);
+        Engine.SetButton("Jump", true);
+        Frames(1);
+        Assert.True(m.velocity.y > 0);
+        Engine.SetButton("Jump", false);
+        Engine.SetAxis("Horizontal", 0);
 
         Hit(m, 1, map.gameObject);
         Assert.Equal(new Vector2(10, 5), m.velocity);

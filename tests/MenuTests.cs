@@ -306,6 +306,7 @@ public class MenuTests : Scene
             var at = copies.Append(layer.gameObject).Select(c => Vector2.Dot(c.transform.position, along)).ToList();
             for (float p = to - half; p <= to + half; p += 0.25f)
                 Assert.Contains(at, a => Mathf.Abs(a - p) <= 2);
+            Assert.Equal(at.Count, at.Select(Mathf.RoundToInt).Distinct().Count());
         }
         Assert.All(copies, c => Assert.Equal(Color.red, c.GetComponent<SpriteRenderer>().color));
     }

@@ -305,7 +305,7 @@ public class TileTests : Scene
         });
         CollisionInfo? wall = Physics.ResolveTileCollision(byWall, new Vector2(1, 0));
         Assert.Equal(new Vector2(1, 0), wall.Value.normal);
-        Near(0.5f, wall.Value.penetration);
+        Near(0.1f, wall.Value.penetration);
         Assert.Equal(new Vector2(3, 1.5f), wall.Value.contactPoint);
         Assert.Null(Physics.ResolveTileCollision(byWall, new Vector2(-1, 0)));
 
@@ -372,5 +372,9 @@ public class TileTests : Scene
 
         stuck.Move(Vector2.zero);
         Assert.Equal(new Vector2(22.2f, 1), (Vector2)stuck.transform.position);
+        // A centre inside a box is not pushed out as from a polygon: the body moves as usual.
+        stuck.transform.position = new Vector3(9.5f, 1.5f);
+        stuck.Move(new Vector2(0, -0.1f));
+        Assert.True(stuck.collisionData.bottom);
     }
 }
