@@ -14,7 +14,7 @@ namespace FMOD.Studio
     public class EventInstance
     {
         internal string path;
-        PLAYBACK_STATE state = PLAYBACK_STATE.STOPPED;
+        internal PLAYBACK_STATE state = PLAYBACK_STATE.STOPPED;
         Dictionary<string, float> parameters = new Dictionary<string, float>();
 
         public void start()
@@ -70,7 +70,7 @@ namespace FMODUnity
         /// <summary>The path of every event instance still playing.</summary>
         public static List<string> Playing
         {
-            get { return instances.Where(e => { e.getPlaybackState(out var state); return state == PLAYBACK_STATE.PLAYING; }).Select(e => e.path).ToList(); }
+            get { return instances.Where(e => e.state == PLAYBACK_STATE.PLAYING).Select(e => e.path).ToList(); }
         }
         public static StudioSystem StudioSystem { get; } = new StudioSystem();
 
