@@ -315,8 +315,8 @@ public class BossDialogue : DialogueTrigger
 
 		if (eventName == "BeginFight")
 		{
-			GameObject bossHealth = GameObject.Find("Boss1");
-			bossHealth.GetComponent<Boss_01>().enabled = true;
+			GameObject boss = GameObject.Find("Boss1");
+			boss.GetComponent<Boss_01>().enabled = true;
             GameObject camera = GameObject.Find("Main Camera");
             camera.GetComponent<FMODUnity.StudioEventEmitter>().Play();
         }

@@ -64,9 +64,9 @@ public class Cutscene_Level_01 : MonoBehaviour
 
 		yield return new WaitForSeconds(1.42f);
 
-		var deflect = FMODUnity.RuntimeManager.CreateInstance(PlayerSlamSound);
-		deflect.start();
-		deflect.release();
+		var slam = FMODUnity.RuntimeManager.CreateInstance(PlayerSlamSound);
+		slam.start();
+		slam.release();
 
 		yield return new WaitForEndOfFrame();
 

@@ -16,13 +16,13 @@ public class ExitCutscene : MonoBehaviour {
 
         // "ExitCutscene" is set to 1 only by FlyDialogue before it loads the main menu; -1 when
         // absent means a normal title-screen start.
-        int go_there = Singleton<SessionData>.Instance.GetInt("ExitCutscene", -1);
+        int exit_cutscene = Singleton<SessionData>.Instance.GetInt("ExitCutscene", -1);
         
         titleCanvas = GameObject.Find("TitleCanvas");
 
         // Cutscene path: start parallax layers fully transparent so the coroutine can fade them
         // in, and hide the title until the credits end.
-        if (go_there == 1)
+        if (exit_cutscene == 1)
         {
             GameObject off = GameObject.Find("Parallax_Start");
             disabledParallax = off.transform.GetComponentsInChildren<ParallaxScrolling>();
@@ -50,12 +50,12 @@ public class ExitCutscene : MonoBehaviour {
     void Start()
     {
         // Re-read here, since Awake and Start each run one branch of the same flag.
-        int go_there = Singleton<SessionData>.Instance.GetInt("ExitCutscene", -1);
-        if (go_there == 1)
+        int exit_cutscene = Singleton<SessionData>.Instance.GetInt("ExitCutscene", -1);
+        if (exit_cutscene == 1)
         {
-            var stop_battle_music = FMODUnity.RuntimeManager.CreateInstance(CreditsMusic);
-            stop_battle_music.start();
-            stop_battle_music.release();
+            var credits_music = FMODUnity.RuntimeManager.CreateInstance(CreditsMusic);
+            credits_music.start();
+            credits_music.release();
             // The win counter is bumped before the wipe below, and "BeatGame" is the one key the
             // wipe keeps, so it survives across runs.
             Singleton<SessionData>.Instance.SetInt("BeatGame", Singleton<SessionData>.Instance.GetInt("BeatGame", 0) + 1);

@@ -94,9 +94,9 @@ public class Physics
 
       
         TileInstance? hit = null;
-        // Despite its name this holds the smallest distance found; it stays at float.MaxValue only
-        // when no sample landed on a wall or slope tile.
-        float highestMag = float.MaxValue;
+        // The smallest distance found; it stays at float.MaxValue only when no sample landed on a
+        // wall or slope tile.
+        float closestDist = float.MaxValue;
 
         
 
@@ -107,9 +107,9 @@ public class Physics
             if (tile.isWall || tile.isSlope)
             {
 
-                if(dist < highestMag)
+                if(dist < closestDist)
                 {
-                    highestMag = dist;
+                    closestDist = dist;
                     hit = tile;
                 }
             }
@@ -117,7 +117,7 @@ public class Physics
 
        
 
-        if(highestMag != float.MaxValue)
+        if(closestDist != float.MaxValue)
         {
             if(hit.Value.isWall)
             {

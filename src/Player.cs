@@ -412,8 +412,8 @@ public class Player : MonoBehaviour, PlayerCamera
 					dashTimer = dashTime;
 				}
 
-				GameObject tmp = Instantiate(Resources.Load("Prefabs/DashFX"), transform.position, Quaternion.identity) as GameObject;
-				tmp.GetComponent<SpriteRenderer>().flipX = rightFacing == -1 ? true : false;
+				GameObject dashFX = Instantiate(Resources.Load("Prefabs/DashFX"), transform.position, Quaternion.identity) as GameObject;
+				dashFX.GetComponent<SpriteRenderer>().flipX = rightFacing == -1 ? true : false;
 
 				var dashSound = FMODUnity.RuntimeManager.CreateInstance(DashEvent);
 				dashSound.start();

@@ -306,14 +306,14 @@ public class PlayerMech: MonoBehaviour, PlayerCamera {
 		Global.ShakeCamera (0.1f, 0, laser_shoot_time);
 		yield return Util.OverTime (laser_shoot_time, (p, currentTime) => {
 			float extendTime = 0.176f * laser_shoot_time;
-			float extendPercent = 0;
+			float scaleX = 0;
 			if(currentTime < extendTime){
 				float percent = (currentTime / extendTime);
 				float extend = Easings.outBack(percent, 0 ,1, 1);
-				extendPercent = (int)(distance * 2 - laser_displacement_x * extend);
+				scaleX = (int)(distance * 2 - laser_displacement_x * extend);
 			}
 			else{
-				extendPercent = (int)(distance * 2 - laser_displacement_x);
+				scaleX = (int)(distance * 2 - laser_displacement_x);
 			}
 			float orangeTime = 0.294f * laser_shoot_time;
 			// Tiles are destroyed only once, at the first frame after the windup, using the beam's
@@ -322,7 +322,7 @@ public class PlayerMech: MonoBehaviour, PlayerCamera {
 				float percent = orangeTime;
 				percent = currentTime / percent;
 				percent = Easings.outBack (percent, 0, 1, 1);
-				laser.transform.localScale = new Vector3 (extendPercent,laser_size * percent, 1);
+				laser.transform.localScale = new Vector3 (scaleX,laser_size * percent, 1);
 			}
 			else
 			{ 
@@ -333,7 +333,7 @@ public class PlayerMech: MonoBehaviour, PlayerCamera {
 				float percent = (currentTime - orangeTime) / (laser_shoot_time - orangeTime);
 				// Ten full cosine cycles over the sustain give the beam a ±0.2 thickness wobble.
 				float wave = Mathf.Cos (percent * Mathf.PI * 2 * 10);
-				laser.transform.localScale = new Vector3 (extendPercent,laser_size + wave * 0.2f, 1);
+				laser.transform.localScale = new Vector3 (scaleX,laser_size + wave * 0.2f, 1);
 				
 			}
 			float k = Easings.inCubic (p, 0, 1, 1);
