@@ -301,7 +301,7 @@ class Boss_01 : MonoBehaviour
 		// it goes left.
 		if(transform.position.x > camera.transform.position.x)
 			slamSide = -1;
-		render.flipX = (slamSide == 1 ? false : true);
+		render.flipX = slamSide != 1;
 
 		Vector2 start = transform.position;
 		// A short half-sine hop of 0.25 units as a wind-up before the charge.
@@ -339,7 +339,7 @@ class Boss_01 : MonoBehaviour
 			transform.position = pos;
 			// Probes 0.8 of the boss's X scale ahead in the charge direction. GetTileFromPoint
 			// must return a tile here, or Value will throw.
-			nextTile = map.GetTileFromPoint(transform.position + new Vector3((float)slamSide,0,0)*transform.localScale.x*0.8f);
+			nextTile = map.GetTileFromPoint(transform.position + new Vector3(slamSide,0,0)*transform.localScale.x*0.8f);
 			
 			if(nextTile.Value.isWall)
 				charging = false;
@@ -357,7 +357,7 @@ class Boss_01 : MonoBehaviour
 
 		// The shockwave spawns one unit back from the wall tile that was hit, and is rotated so
 		// its upward velocity carries it away from that wall.
-		GameObject shockwave = Instantiate(Resources.Load("Prefabs/BossShockwave"), nextTile.Value.center+new Vector2((float)-slamSide,0), Quaternion.Euler(0,0,-90)) as GameObject;
+		GameObject shockwave = Instantiate(Resources.Load("Prefabs/BossShockwave"), nextTile.Value.center+new Vector2(-slamSide,0), Quaternion.Euler(0,0,-90)) as GameObject;
 		if(slamSide==1)
 		{
 			shockwave.GetComponent<SpriteRenderer>().flipX = false;
@@ -404,7 +404,7 @@ class Boss_01 : MonoBehaviour
 		{
 			faceSide = -1;
 		}
-		render.flipX = (faceSide == 1 ? false : true);
+		render.flipX = faceSide != 1;
 		mechAnim.SetBool("Lasor",true);
 		
 		// The charge ball is parented to the boss and tracked in createdObjects, so StopEverything
@@ -541,7 +541,7 @@ class Boss_01 : MonoBehaviour
 		{
 			faceSide = -1;
 		}
-		render.flipX = (faceSide == 1 ? false : true);
+		render.flipX = faceSide != 1;
 		mechAnim.SetBool("JumpStance",true);
 		slugAnim.SetBool("Roar",true);
 		

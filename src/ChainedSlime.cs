@@ -59,7 +59,7 @@ class ChainedSlime : EnemyBase {
 
       Vector3 pointB = groundObj.transform.position + new Vector3(0, -0.45f, 0);
       Vector3 containedVector = pointB - pointA;
-      containedVector /= (float)(bodyParts + 1);
+      containedVector /= bodyParts + 1;
 
       for (int i = 0; i < bodyParts; i++) {
         bodyObjs[i].transform.position = pointA + containedVector * (i + 1);
@@ -161,7 +161,7 @@ class ChainedSlime : EnemyBase {
     anim.SetBool("Attack", true);
 
     //orient spr to player
-    renderer.flipX = toPlayer.x < 0 ? true : false;
+    renderer.flipX = toPlayer.x < 0;
 
     //Raise creature
     yield return Util.OverTime(0.1f, (float p) => {

@@ -43,7 +43,7 @@ public class ParallaxScrolling : MonoBehaviour {
 				// copies.
 				int imageXCloneAmount = (2 + Mathf.FloorToInt(camSize.x / imageSize.x));
 				for (int i = 1; i <= imageXCloneAmount; i++) {
-					GameObject clonedImage = Instantiate(gameObject) as GameObject;
+					GameObject clonedImage = Instantiate(gameObject);
 					ParallaxScrolling parallax = clonedImage.GetComponent<ParallaxScrolling>();
 					parallax.offset = offset + new Vector3((imageSize.x * 2f + loopXOffset) * i, 0, 0);
 					// A wrapping tile jumps over the whole row, its copies and the original, so the
@@ -57,7 +57,7 @@ public class ParallaxScrolling : MonoBehaviour {
 			if (loopY) {
 				int imageYCloneAmount = (2 + Mathf.FloorToInt(camSize.y / imageSize.y));
 				for (int i = 1; i <= imageYCloneAmount; i++) {
-					GameObject clonedImage = Instantiate(gameObject) as GameObject;
+					GameObject clonedImage = Instantiate(gameObject);
 					ParallaxScrolling parallax = clonedImage.GetComponent<ParallaxScrolling>();
 					parallax.offset = offset + new Vector3(0, (imageSize.y * 2f + loopYOffset) * i, 0);
 					parallax.jumpScale = jumpScale = imageYCloneAmount + 1;
@@ -76,7 +76,7 @@ public class ParallaxScrolling : MonoBehaviour {
 				}
 				for (int xCounter = 1; xCounter <= imageCloneAmount; xCounter++) {
 					for (int yCounter = 1; yCounter <= imageCloneAmount; yCounter++) {
-						GameObject clonedImage = Instantiate(gameObject) as GameObject;
+						GameObject clonedImage = Instantiate(gameObject);
 						ParallaxScrolling parallax = clonedImage.GetComponent<ParallaxScrolling>();
 						parallax.offset = offset + new Vector3((imageSize.x * 2f + loopXOffset) * xCounter, (imageSize.y * 2f + loopYOffset) * yCounter, 0);
 						parallax.jumpScale = jumpScale = imageCloneAmount + 1;

@@ -197,7 +197,7 @@ public class PlatformerController : MonoBehaviour {
 
         //Cast down from the middle of the bounds to get direction of slope normal.
         var hit = Physics2D.Raycast(origin + velocity + new Vector2(offset * sDir,0), Vector2.up * -1,rayDis, collisionMask);
-        Debug.DrawRay((Vector2)(origin + velocity + new Vector2(offset * sDir, 0)), (Vector2)Vector2.up * -rayDis, Color.cyan);
+        Debug.DrawRay(origin + velocity + new Vector2(offset * sDir, 0), Vector2.up * -rayDis, Color.cyan);
         slopeDirection = 0;
         float angle = float.MaxValue;
         int preferredDirection = dir;
@@ -252,7 +252,7 @@ public class PlatformerController : MonoBehaviour {
                 // Cast again along the slopes normal
                 origin.x += offset * preferredDirection * dir;
                 hit = Physics2D.Raycast(origin + velocity, Vector2.up * -1, rayDis, collisionMask);
-                Debug.DrawRay((Vector2)(origin + velocity), Vector2.up * -2, Color.green);
+                Debug.DrawRay(origin + velocity, Vector2.up * -2, Color.green);
                 if (hit)
                 {
                     angle = Vector2.Angle(hit.normal, Vector2.right * dir);

@@ -413,7 +413,7 @@ public class Player : MonoBehaviour, PlayerCamera
 				}
 
 				GameObject dashFX = Instantiate(Resources.Load("Prefabs/DashFX"), transform.position, Quaternion.identity) as GameObject;
-				dashFX.GetComponent<SpriteRenderer>().flipX = rightFacing == -1 ? true : false;
+				dashFX.GetComponent<SpriteRenderer>().flipX = rightFacing == -1;
 
 				var dashSound = FMODUnity.RuntimeManager.CreateInstance(DashEvent);
 				dashSound.start();
@@ -544,7 +544,7 @@ public class Player : MonoBehaviour, PlayerCamera
 				// if the player is purposefully trying to jump off of the wall, detach from the wall early
 				if ((controller.collisionData.rightWallJump && input.x < 0) || (controller.collisionData.leftWallJump && input.x > 0))
 				{
-					wallOnRight = controller.collisionData.rightWallJump ? true : false;
+					wallOnRight = controller.collisionData.rightWallJump;
 				}
 
 				velocity.y = jumpVelocity * 0.8f;
@@ -656,7 +656,7 @@ public class Player : MonoBehaviour, PlayerCamera
 			delta_x = transform.position.x - endPoint.x;
 			float abs_delta_x = Mathf.Abs(delta_x);
 			playerAnim.SetBool("Moving", true);
-			sprRender.flipX = delta_x > 0f ? true : false;
+			sprRender.flipX = delta_x > 0f;
 
 			velocity.x = Mathf.SmoothDamp(
 				velocity.x,

@@ -67,7 +67,7 @@ public partial class TileController : MonoBehaviour {
     /// Half-extent of the collider toward the given side (±1), corrected by the scaled offset.
     /// </summary>
     public Vector2 GetColliderBounds (int direction) {
-        Vector2 bounds = collider.bounds.size * (float)direction * 0.5f;
+        Vector2 bounds = collider.bounds.size * direction * 0.5f;
         bounds.x -= (collider.offset.x * transform.localScale.x);
         bounds.y -= (collider.offset.y * transform.localScale.y);
         return bounds;
