@@ -184,8 +184,6 @@ public class BossDialogue : DialogueTrigger
         mechAnim.SetBool("Jump", false);
         mechAnim.SetBool("Fall", true);
 
-        BoxCollider2D boxCollider = GetComponent<BoxCollider2D>();
-
         Vector2 start = boss.transform.position;
 
         yield return Util.OverTime(0.4f, p =>
@@ -270,8 +268,6 @@ public class BossDialogue : DialogueTrigger
 
             bossHealthBar.barPercent = 0f;
 
-            // Never used; the loop fills one bar per frame instead.
-            float incr_percent = 1f / bossHealthBar.NumberOfBars;
             for (int i = 0; i < bossHealthBar.NumberOfBars; i++)
             {
                 bossHealthBar.barsActive = i + 1;

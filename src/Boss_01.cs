@@ -493,7 +493,6 @@ class Boss_01 : MonoBehaviour
 				laser.transform.localScale = new Vector3(scaleX, laser_size + r*0.2f, 1);
 			}
 			
-			float dp = Easings.inCubic(p, 0, 1, 1);
 			// The boss is pushed back 0.1 units over the shot, and the beam is moved every frame
 			// to stay with it.
 			transform.position = start - new Vector3(0.1f*faceSide*p,0,0);
@@ -571,7 +570,6 @@ class Boss_01 : MonoBehaviour
 			mechAnim.SetBool ("Fall",true);
 			slugAnim.SetBool ("Fall",true);
 			
-			BoxCollider2D boxCollider = GetComponent<BoxCollider2D>();
 			Vector2 start = transform.position;
 			yield return Util.OverTime(0.4f, (float p)=>{
 				float height = Easings.inBack(p, 0, 1, 1, 1.70158f);

@@ -170,7 +170,7 @@ class Boss_02 : MonoBehaviour
 		while (angle < 180f+Pattern1AngleIncrement)
 		{
 			var angleRad = (Mathf.PI / 180.0f) * angle;
-			var bullet = ShootBullet ("BossBullet", 4, new Vector2(Mathf.Cos(angleRad),-Mathf.Sin(angleRad)));
+			ShootBullet ("BossBullet", 4, new Vector2(Mathf.Cos(angleRad),-Mathf.Sin(angleRad)));
 			yield return new WaitForSeconds(Pattern1FireTime);
 			angle += Pattern1AngleIncrement;
 		}
@@ -185,7 +185,7 @@ class Boss_02 : MonoBehaviour
 			while (angle < 180f)
 			{
 				var angleRad = (Mathf.PI / 180.0f) * angle;
-				var bullet = ShootBullet ("BossBullet", 4, new Vector2(Mathf.Cos(angleRad),-Mathf.Sin(angleRad)));
+				ShootBullet ("BossBullet", 4, new Vector2(Mathf.Cos(angleRad),-Mathf.Sin(angleRad)));
 				angle += Pattern2BulletAngleIncrement;
 			}
 			yield return new WaitForSeconds(Pattern2WaitTime);
@@ -194,7 +194,7 @@ class Boss_02 : MonoBehaviour
 			while (angle < 180f+Pattern2BulletAngleIncrement)
 			{
 				var angleRad = (Mathf.PI / 180.0f) * angle;
-				var bullet = ShootBullet ("BossBullet", 4, new Vector2(Mathf.Cos(angleRad),-Mathf.Sin(angleRad)));
+				ShootBullet ("BossBullet", 4, new Vector2(Mathf.Cos(angleRad),-Mathf.Sin(angleRad)));
 				angle += Pattern2BulletAngleIncrement;
 			}
 			yield return new WaitForSeconds(Pattern2WaitTime);

@@ -99,10 +99,6 @@ public class CameraController : MonoBehaviour
         // frame rate.
         DeadZonePosition.x += ((focus.transform.position.x - DeadZonePosition.x) / focusSpeedX);
 
-        Bounds outerDeadZone = new Bounds(DeadZonePosition +
-            new Vector2(DeadZoneOffset.x, DeadZoneOffset.y),
-            new Vector2(DeadZoneWidth, DeadZoneHeight));
-
         Bounds innerDeadZone = new Bounds(DeadZonePosition + 
             new Vector2(DeadZoneOffset.x, DeadZoneOffset.y), 
             new Vector2(DeadZoneWidth * InnerDeadZonePercent, DeadZoneHeight * InnerDeadZonePercent));

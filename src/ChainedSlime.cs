@@ -175,8 +175,6 @@ class ChainedSlime : EnemyBase {
       controller.Move(toPlayer * (1 / strikeTime) * Time.deltaTime);
     });
 
-    Vector2 endPos = owner.transform.position;
-
     //Extra movement via collision
     float extra_time = 0.5f;
     yield return Util.OverTime(extra_time, (float p) => {
@@ -184,7 +182,7 @@ class ChainedSlime : EnemyBase {
     });
 
     //Final move 
-    endPos = owner.transform.position;
+    Vector2 endPos = owner.transform.position;
     yield return Util.OverTime(0.25f, (float p) => {
       owner.transform.position = endPos;
     });

@@ -98,12 +98,11 @@ public class Cutscene_Level_01 : MonoBehaviour
 				float ip = Easings.inQuint(p, 0f, 1f, 1f);
 				
 				float rotAmount = -90 * ip;
-				float angle = rotAmount;
 				float x = -0.5f;
 				float y = 0.5f;
 
-       			float sin = Mathf.Sin(angle * Mathf.Deg2Rad);
-		        float cos = Mathf.Cos(angle * Mathf.Deg2Rad);
+       			float sin = Mathf.Sin(rotAmount * Mathf.Deg2Rad);
+		        float cos = Mathf.Cos(rotAmount * Mathf.Deg2Rad);
 
 				Vector2 offset = new Vector2(-0.5f, 0.5f);
 		        offset.x = x * cos + y * -sin;

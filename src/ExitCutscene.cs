@@ -116,8 +116,6 @@ public class ExitCutscene : MonoBehaviour {
             background.GetComponent<UnityEngine.UI.Image>().color = new Color(1f, 1f, 1f, 1f - p);
         });
 
-        GameObject parallax_off = GameObject.Find("Parallax_Start");
-        var scrollArray = parallax_off.transform.GetComponentsInChildren<ParallaxScrolling>();
         yield return Util.OverTime(1.5f, p =>
         {
             ship.transform.rotation = Quaternion.Euler(0f, 0f, 90f - 90f * p);

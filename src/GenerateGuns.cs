@@ -21,7 +21,7 @@ public class GenerateGuns : MonoBehaviour {
             }
             // Int overload: tilt is a whole degree in -35..34 on top of the facing.
             float rot = UnityEngine.Random.Range(-35, 35) + dir;
-            var new_gun = Instantiate(Resources.Load("Prefabs/GunModel"), new Vector2(x,y), Quaternion.Euler(0,0,rot)) as GameObject;
+            Instantiate(Resources.Load("Prefabs/GunModel"), new Vector2(x,y), Quaternion.Euler(0,0,rot));
         }
     }
 

@@ -291,7 +291,6 @@ public class PlayerMech: MonoBehaviour, PlayerCamera {
 		float laser_shoot_time = 0.1f + 0.6f * charge_percent;
 
 		yield return new WaitForSeconds (0.05f);
-		Vector2 pos = transform.position;
 		float distance = 5 + 5f * charge_time;
 		GameObject laser = (GameObject)Instantiate (Resources.Load ("Prefabs/PlayerLaser"), 
 			transform.position + new Vector3(distance/2 + laser_displacement_x*faceSide - 1 * faceSide, laser_displacement_y*faceSide, 0) * faceSide, 
@@ -336,7 +335,6 @@ public class PlayerMech: MonoBehaviour, PlayerCamera {
 				laser.transform.localScale = new Vector3 (scaleX,laser_size + wave * 0.2f, 1);
 				
 			}
-			float k = Easings.inCubic (p, 0, 1, 1);
 			// Recoil pushes the player back up to 0.1 units opposite the facing side over the
 			// shot.
 			transform.position = start - new Vector3 (0.1f * faceSide * p, 0);
@@ -479,7 +477,6 @@ public class PlayerMech: MonoBehaviour, PlayerCamera {
 			}
 		}
 			
-		float t = Time.time - lastJumpTime;
 		jumpHeight = transform.position.y - startJumpHeight;
 
 		// Holding down past -0.9 while airborne starts a ground pound, and the flag prevents

@@ -49,8 +49,6 @@ public partial class TileController : MonoBehaviour {
         collisionData.Reset ();
 
         Vector2 position = new Vector2 (transform.position.x, transform.position.y);
-        Vector2 start_velocity = velocity;
-        Vector2 start_position = position;
 
         ResolveY (ref velocity, ref position);
         collisionData.bottomTile = collision.tile_bottom;
