@@ -86,7 +86,7 @@ class Boss_02 : MonoBehaviour
 	{
 		var bullet = Instantiate(Resources.Load(prefab), transform.position, Quaternion.identity) as GameObject;
 		var angle = Mathf.Atan2(direction.y, direction.x);
-		angle *= (180.0f / Mathf.PI);
+		angle *= Mathf.Rad2Deg;
 		bullet.transform.rotation = Quaternion.Euler (0,0,angle);
 		return bullet;
 	}
@@ -169,7 +169,7 @@ class Boss_02 : MonoBehaviour
 		// measured downward because of the negated sine.
 		while (angle < 180f+Pattern1AngleIncrement)
 		{
-			var angleRad = (Mathf.PI / 180.0f) * angle;
+			var angleRad = Mathf.Deg2Rad * angle;
 			ShootBullet ("BossBullet", 4, new Vector2(Mathf.Cos(angleRad),-Mathf.Sin(angleRad)));
 			yield return new WaitForSeconds(Pattern1FireTime);
 			angle += Pattern1AngleIncrement;
@@ -184,7 +184,7 @@ class Boss_02 : MonoBehaviour
 			float angle = -Pattern2BulletAngleIncrement/2.0f;
 			while (angle < 180f)
 			{
-				var angleRad = (Mathf.PI / 180.0f) * angle;
+				var angleRad = Mathf.Deg2Rad * angle;
 				ShootBullet ("BossBullet", 4, new Vector2(Mathf.Cos(angleRad),-Mathf.Sin(angleRad)));
 				angle += Pattern2BulletAngleIncrement;
 			}
@@ -193,7 +193,7 @@ class Boss_02 : MonoBehaviour
 			angle = 0.0f;
 			while (angle < 180f+Pattern2BulletAngleIncrement)
 			{
-				var angleRad = (Mathf.PI / 180.0f) * angle;
+				var angleRad = Mathf.Deg2Rad * angle;
 				ShootBullet ("BossBullet", 4, new Vector2(Mathf.Cos(angleRad),-Mathf.Sin(angleRad)));
 				angle += Pattern2BulletAngleIncrement;
 			}
@@ -214,7 +214,7 @@ class Boss_02 : MonoBehaviour
 			float angle = 0.0f;
 			while (angle < 360f)
 			{
-				var angleRad = (Mathf.PI / 180.0f) * angle;
+				var angleRad = Mathf.Deg2Rad * angle;
 				var bullet = ShootBullet ("BossBulletRound", Pattern3SpreadSpeed, new Vector2(Mathf.Cos(angleRad),-Mathf.Sin(angleRad)));
 				bullets.Add(bullet);
 				angle += angleDelta;
