@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's math types (UnityEngine): vectors, quaternions, bounds, colours,
-// Mathf, Random and LayerMask, with those of the engine's operators and conversions that the scripts use.
+// Mathf, Random and LayerMask, with those of the engine's operators and conversions that the
+// scripts use.
 using System;
 using System.Collections.Generic;
 
